@@ -6,4 +6,5 @@ public enum ArticleKinds
 	text = 0,
 	circle = 1,
 	capsule = 2,
+	module = 3,
 }

@@ -5,11 +5,6 @@ using UnityEngine;
 using SFB;
 using System.IO;
 
-public enum AxisID
-{
-    x, mx, y, my, z, mz, unknown
-}
-
 public class Global : MonoBehaviour
 {
 

@@ -226,11 +226,11 @@ public class Save : MonoBehaviour
 			Module module = Global.inst.modules[i];
 
 			if (module.conCenter != null)
-				modelData.conData[i * 3] = new ConData(module.conCenter);
+				modelData.conData[i * 3] = new ConData((Connector)module.conCenter);
 			if (module.conRight != null)
-				modelData.conData[i * 3 + 1] = new ConData(module.conRight);
+				modelData.conData[i * 3 + 1] = new ConData((Connector)module.conRight);
 			if (module.conLeft != null)
-				modelData.conData[i * 3 + 2] = new ConData(module.conLeft);
+				modelData.conData[i * 3 + 2] = new ConData((Connector)module.conLeft);
 		}
 
 		modelData.style = new ModuleStyle(Global.inst.style);
@@ -395,11 +395,11 @@ public class Save : MonoBehaviour
 		{
 			Module module = Global.inst.modules[i];
 			if (module.conCenter != null)
-				ApplyDataToConnector(data.conData[i * 3], module.conCenter);
+				ApplyDataToConnector(data.conData[i * 3], (Connector)module.conCenter);
 			if (module.conRight != null)
-				ApplyDataToConnector(data.conData[i * 3 + 1], module.conRight);
+				ApplyDataToConnector(data.conData[i * 3 + 1], (Connector)module.conRight);
 			if (module.conLeft != null)
-				ApplyDataToConnector(data.conData[i * 3 + 2], module.conLeft);
+				ApplyDataToConnector(data.conData[i * 3 + 2], (Connector)module.conLeft);
 		}
 	}
 

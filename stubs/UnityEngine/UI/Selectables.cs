@@ -1,0 +1,100 @@
+// Stand-in for the game engine's UI controls (UnityEngine.UI): Selectable, Button, Toggle and ToggleGroup, driven by pointer clicks.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+        public Graphic targetGraphic;
+
+        // Interactable unless a CanvasGroup above says otherwise (up to one that ignores its parents).
+        public bool IsInteractable()
+        {
+            if (!interactable)
+                return false;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                CanvasGroup g = t.GetComponent<CanvasGroup>();
+                if (g == null || !g.enabled)
+                    continue;
+                if (!g.interactable)
+                    return false;
+                if (g.ignoreParentGroups)
+                    break;
+            }
+            return true;
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [System.Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
+                onClick.Invoke();
+        }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        [System.Serializable]
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        public Graphic graphic;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        ToggleGroup m_Group;
+        bool m_IsOn;
+
+        public ToggleGroup group
+        {
+            get { return m_Group; }
+            set { m_Group = value; if (m_IsOn && value != null) value.NotifyToggleOn(this); }
+        }
+
+        // Setting from code does not invoke onValueChanged; only a click does.
+        public bool isOn { get { return m_IsOn; } set { Set(value, false); } }
+
+        void Set(bool value, bool sendCallback)
+        {
+            bool changed = m_IsOn != value;
+            m_IsOn = value;
+            if (graphic != null)
+                graphic.enabled = value;
+            if (!changed)
+                return;
+            if (value && m_Group != null)
+                m_Group.NotifyToggleOn(this);
+            if (sendCallback)
+                onValueChanged.Invoke(value);
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable())
+                return;
+            bool canSwitchOff = m_Group == null || m_Group.allowSwitchOff;
+            Set(canSwitchOff ? !m_IsOn : true, true);
+        }
+    }
+
+    // The group's toggles are the live toggles whose group is this one.
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff;
+
+        public void NotifyToggleOn(Toggle toggle)
+        {
+            foreach (Toggle t in FindObjectsOfType<Toggle>())
+                if (t != toggle && t.group == this)
+                    t.isOn = false;
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine.XR;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from an empty world, runs the start and its intro, and then drives the
+/// program as the example does.
+/// </summary>
+public abstract class World
+{
+    protected World(bool vr = false)
+    {
+        EngineHost.ResetWorld();
+        Screen.SetResolution(1280, 720, false);
+        XRSettings.enabled = vr;
+        Startup.Load();
+        Run(4f);
+    }
+
+    protected static void Run(float seconds)
+    {
+        int frames = Math.Max(1, (int)Math.Round(seconds / EngineHost.step));
+        for (int i = 0; i < frames; i++)
+        {
+            EngineHost.Frame();
+        }
+    }
+
+    /// <summary>
+    /// A pointer click on the active object of that name; the lines given answer file dialogs.
+    /// </summary>
+    protected static void Click(string name, params string[] dialogLines)
+    {
+        Console.SetIn(new StringReader(string.Join("\n", dialogLines) + "\n"));
+        GameObject target = GameObject.Find(name);
+        Assert.True(target != null, "no active object named " + name);
+        EventSystem.SimulateClick(target);
+        Run(0);
+    }
+
+    protected static void Key(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Run(0);
+        Input.SetKey(key, false);
+        Run(0);
+    }
+
+    /// <summary>
+    /// Moves the mouse to the screen point and presses and releases the left button there.
+    /// </summary>
+    protected static void ClickAt(Vector3 screenPos)
+    {
+        Input.mousePosition = screenPos;
+        Run(0);
+        Input.SetMouseButton(0, true);
+        Run(0);
+        Input.SetMouseButton(0, false);
+        Run(0);
+    }
+
+    protected static Vector3 ScreenPos(Vector3 world)
+    {
+        return Camera.main.WorldToScreenPoint(world);
+    }
+
+    protected static string TextOf(string name)
+    {
+        return GameObject.Find(name).GetComponent<Text>().text;
+    }
+
+    protected static string TempPath(string file)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "game-tests");
+        Directory.CreateDirectory(dir);
+        string path = Path.Combine(dir, file);
+        File.Delete(path);
+        return path;
+    }
+}

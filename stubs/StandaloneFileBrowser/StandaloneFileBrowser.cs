@@ -5,11 +5,12 @@ namespace SFB
 {
     public static class StandaloneFileBrowser
     {
+        // Like the native dialogs, a chosen path comes back absolute (a relative line is taken from the working folder).
         static string Ask(string prompt)
         {
             Console.WriteLine(prompt);
             string line = Console.In.ReadLine();
-            return line == null ? "" : line.Trim();
+            return line == null || line.Trim() == "" ? "" : System.IO.Path.GetFullPath(line.Trim());
         }
 
         // An empty line or the end of input cancels with an empty array.

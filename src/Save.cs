@@ -374,6 +374,7 @@ public class Save : MonoBehaviour
 		for (int i = 0; i < Mathf.Min(Global.inst.modules.Count, data.moduleStyleData.Length); i++)
         {
 			Global.inst.modules[i].style.CopyFrom(data.moduleStyleData[i].style);
+			Global.inst.modules[i].isOut = data.moduleStyleData[i].isLensOut;
 			Global.inst.modules[i].UpdateBody();
         }
     }

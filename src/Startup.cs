@@ -200,6 +200,8 @@ public static class Startup
         g.TransHelper = Node("TransHelper", null).transform;
         g.TransHelper.gameObject.SetActive(true);
         g.refProbe = Node("ReflectionProbe", g.transform).AddComponent<ReflectionProbe>();
+        // The scene's probe is realtime: turning the environment off returns it to that.
+        g.refProbe.mode = UnityEngine.Rendering.ReflectionProbeMode.Realtime;
 
         g.quadPrefab = Node("Quad", prefabs);
         g.quadPrefab.AddComponent<Quad>();

@@ -94,11 +94,20 @@ public class DragHandle : MonoBehaviour
         float v = Mathf.Clamp(grabVal + (AxisParam(ray) - grabT) / Unit, minVal, maxVal + (isSpheric ? 0.5f : 0f));
         if (isSpheric)
             v = isSphereAllowOpen ? Mathf.Round(v * 2f) * 0.5f : Mathf.Floor(v) + 0.5f;
-        if (v == lastVal)
-            return;
-        lastVal = Val = v;
-        if (OnDragEvent != null)
-            OnDragEvent(this);
+        else
+            v = Mathf.Floor(v);
+        // A plain handle passes every whole unit on the way, one event each: Strip flips its
+        // pattern once per tile it gains or loses on a negative side. A listener may lower maxVal
+        // meanwhile (an edge that met a neighbour), which stops it there.
+        while (v != lastVal)
+        {
+            float next = isSpheric ? v : Mathf.MoveTowards(lastVal, v, 1f);
+            if (next > lastVal && next > maxVal + (isSpheric ? 0.5f : 0f))
+                return;
+            lastVal = Val = next;
+            if (OnDragEvent != null)
+                OnDragEvent(this);
+        }
     }
 
     public void EndDrag()

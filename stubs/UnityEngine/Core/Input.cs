@@ -74,6 +74,13 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
+            // Mouse simulation: the first finger moves the pointer and holds the left button.
+            if (simulateMouseWithTouches && freshTouches && touches.Length > 0)
+            {
+                mousePosition = touches[0].position;
+                if (touches[0].phase == TouchPhase.Began) SetKey(KeyCode.Mouse0, true);
+                if (touches[0].phase == TouchPhase.Ended || touches[0].phase == TouchPhase.Canceled) SetKey(KeyCode.Mouse0, false);
+            }
             down.Clear(); down.UnionWith(nextDown); nextDown.Clear();
             up.Clear(); up.UnionWith(nextUp); nextUp.Clear();
             deltas.Clear();

@@ -47,6 +47,9 @@ public static class Startup
 
         UI ui = BuildPanel("UI", false, stdInput, curvedInput);
         UI uiVR = BuildPanel("UIVR", true, stdInput, curvedInput);
+        // The VR menu is a world-space panel on the UI layer, where the laser finds its collider.
+        uiVR.gameObject.layer = LayerMask.NameToLayer("UI");
+        uiVR.gameObject.AddComponent<BoxCollider>().size = new Vector3(1280f, 720f, 1f);
         ui.ui = uiVR.ui = ui;
         ui.uiVR = uiVR.uiVR = uiVR;
 
@@ -73,9 +76,13 @@ public static class Startup
         // The headset rig: hands, laser, the VR menu's parent, the message parent and the avatar.
         GameObject rig = Node("VRControl", null);
         rig.AddComponent<CharacterController>();
+        // The camera rig puts the hands where the controllers are, each frame before VRControl.
+        OVRCameraRig cameraRig = rig.AddComponent<OVRCameraRig>();
         VRControl vr = rig.AddComponent<VRControl>();
         vr.handRight = Node("HandRight", rig.transform).transform;
         vr.handLeft = Node("HandLeft", rig.transform).transform;
+        cameraRig.rightHandAnchor = vr.handRight;
+        cameraRig.leftHandAnchor = vr.handLeft;
         vr.uiParent = Node("UIParent", vr.handLeft).transform;
         vr.vrMessageParent = Node("VRMessageParent", rig.transform).transform;
         GameObject laserObj = Node("Laser", vr.handRight);
@@ -109,6 +116,8 @@ public static class Startup
             go.SetActive(true);
         }
         uiVR.transform.SetParent(vr.uiParent, false);
+        // The VR panel's messages show before the eyes: the message parent follows the camera in VR.
+        uiVR.message.transform.SetParent(vr.vrMessageParent, false);
         vr.collPlane.SetActive(true);
         rig.SetActive(true);
     }

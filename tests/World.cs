@@ -53,6 +53,17 @@ public abstract class World
     }
 
     /// <summary>
+    /// A controller button pressed and released, as the example's press and release lines.
+    /// </summary>
+    protected static void Press(OVRInput.Button button, OVRInput.Controller controller)
+    {
+        OVRInput.SetButton(button, controller, true);
+        Run(0);
+        OVRInput.SetButton(button, controller, false);
+        Run(0);
+    }
+
+    /// <summary>
     /// Moves the mouse to the screen point and presses and releases the left button there.
     /// </summary>
     protected static void ClickAt(Vector3 screenPos)

@@ -1,4 +1,4 @@
-// Stand-in for the Oculus integration (OVRInput, OVRManager, OVRPose, OvrAvatar): controller and headset state set by the host.
+// Stand-in for the Oculus integration (OVRInput, OVRManager, OVRPose, OVRCameraRig, OvrAvatar): controller and headset state set by the host.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -114,6 +114,26 @@ public class OVRManager : MonoBehaviour
     {
         Action a = mounted ? HMDMounted : HMDUnmounted;
         if (a != null) a();
+    }
+}
+
+// The camera rig's hand anchors: like the SDK's OVRCameraRig, it puts them at the Touch controllers' local poses each frame.
+public class OVRCameraRig : MonoBehaviour
+{
+    public Transform leftHandAnchor, rightHandAnchor;
+
+    void Update()
+    {
+        if (leftHandAnchor != null)
+        {
+            leftHandAnchor.localPosition = OVRInput.GetLocalControllerPosition(OVRInput.Controller.LTouch);
+            leftHandAnchor.localRotation = OVRInput.GetLocalControllerRotation(OVRInput.Controller.LTouch);
+        }
+        if (rightHandAnchor != null)
+        {
+            rightHandAnchor.localPosition = OVRInput.GetLocalControllerPosition(OVRInput.Controller.RTouch);
+            rightHandAnchor.localRotation = OVRInput.GetLocalControllerRotation(OVRInput.Controller.RTouch);
+        }
     }
 }
 

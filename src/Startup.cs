@@ -489,6 +489,8 @@ public static class Startup
         ui.galRootObject.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 500);
         ui.galRootObject.transform.position = new Vector3(640, 330, 0);
         ui.galBackground = Picture("galBackground", ui.galRootObject.transform, new Vector2(640, 330), new Vector2(1000, 500), true);
+        // A click on the panel's background closes the gallery without opening anything.
+        ui.galBackground.gameObject.AddComponent<Button>().onClick.AddListener(() => Gallery.inst.CloseGallery());
         ui.galScrollBar = Picture("galScrollBar", ui.galRootObject.transform, new Vector2(1130, 330), new Vector2(10, 500), true).rectTransform;
         ui.galContent = Node("galContent", ui.galRootObject.transform).AddComponent<RectTransform>();
         ui.galContent.sizeDelta = new Vector2(1000, 500);

@@ -9,7 +9,7 @@ namespace DG.Tweening
     public delegate void DOSetter<in T>(T pNewValue);
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack }
+    public enum Ease { OutQuad, InCubic, OutCubic }
 
     public enum LoopType { Restart, Yoyo }
 
@@ -62,21 +62,11 @@ namespace DG.Tweening
 
         float Eval(float t)
         {
-            const float c1 = 1.70158f, c3 = c1 + 1;
-            float u;
+            float u = 1 - t;
             switch (ease)
             {
-                case Ease.Linear: return t;
-                case Ease.InSine: return 1 - Mathf.Cos(t * Mathf.PI / 2);
-                case Ease.OutSine: return Mathf.Sin(t * Mathf.PI / 2);
-                case Ease.InOutSine: return -(Mathf.Cos(Mathf.PI * t) - 1) / 2;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: u = -2 * t + 2; return t < 0.5f ? 2 * t * t : 1 - u * u / 2;
                 case Ease.InCubic: return t * t * t;
-                case Ease.OutCubic: u = 1 - t; return 1 - u * u * u;
-                case Ease.InOutCubic: u = -2 * t + 2; return t < 0.5f ? 4 * t * t * t : 1 - u * u * u / 2;
-                case Ease.InBack: return c3 * t * t * t - c1 * t * t;
-                case Ease.OutBack: u = t - 1; return 1 + c3 * u * u * u + c1 * u * u;
+                case Ease.OutCubic: return 1 - u * u * u;
                 default: return t * (2 - t);
             }
         }

@@ -14,7 +14,7 @@ namespace UnityEngine
         static readonly Dictionary<Type, List<FieldInfo>> copied = new Dictionary<Type, List<FieldInfo>>();
         static readonly Dictionary<Type, bool> deep = new Dictionary<Type, bool>();
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldStays, bool setPose, Vector3 pos, Quaternion rot)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             if (original is null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.go;
@@ -26,8 +26,7 @@ namespace UnityEngine
             root.m_name = src.m_name + "(Clone)";
             Transform rt = root.transform, st = src.transform;
             if (parent is not null) rt.SetParent(parent, false);
-            if (setPose) { rt.position = pos; rt.rotation = rot; }
-            else if (parent is null || worldStays) { rt.position = st.position; rt.rotation = st.rotation; }
+            else { rt.position = st.position; rt.rotation = st.rotation; }
             if (root.activeInHierarchy) EngineHost.Activate(root);
             return map[original];
         }

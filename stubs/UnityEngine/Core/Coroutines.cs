@@ -14,14 +14,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
-
     // A running coroutine: a stack of iterators (a yielded IEnumerator runs to its end first) and what it waits for.
     public sealed class Coroutine : YieldInstruction
     {

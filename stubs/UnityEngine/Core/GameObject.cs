@@ -37,7 +37,6 @@ namespace UnityEngine
         }
 
         public void SetActive(bool value) { EngineHost.SetActive(this, value); }
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)EngineHost.AddComponent(this, typeof(T)); }
         public Component AddComponent(Type type) { return EngineHost.AddComponent(this, type); }
@@ -79,16 +78,6 @@ namespace UnityEngine
                 for (int i = t.children.Count - 1; i >= 0; i--) stack.Push(t.children[i]);
             }
             return res.ToArray();
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t is not null; t = t.m_parent)
-            {
-                T c = t.go.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
         }
 
         public static GameObject Find(string name)

@@ -9,9 +9,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public enum KeyCode
@@ -38,7 +36,6 @@ namespace UnityEngine
         public static bool simulateMouseWithTouches { get; set; } = true;
         public static Touch[] touches { get; private set; } = new Touch[0];
         public static int touchCount { get { return touches.Length; } }
-        public static Touch GetTouch(int index) { return touches[index]; }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
@@ -53,7 +50,6 @@ namespace UnityEngine
             if (deltas.TryGetValue(axisName, out float d)) return d;
             return axes.TryGetValue(axisName, out float v) ? v : 0f;
         }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         public static void SetKey(KeyCode key, bool pressed)
         {
@@ -95,7 +91,7 @@ namespace UnityEngine
                 var left = new List<Touch>();
                 foreach (Touch t in touches)
                     if (t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled)
-                        left.Add(new Touch { fingerId = t.fingerId, position = t.position, phase = TouchPhase.Stationary, tapCount = t.tapCount });
+                        left.Add(new Touch { fingerId = t.fingerId, position = t.position, phase = TouchPhase.Stationary });
                 touches = left.ToArray();
             }
             freshTouches = false;

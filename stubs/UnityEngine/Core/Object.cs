@@ -1,5 +1,4 @@
 // Stand-in for the game engine's Object (UnityEngine): names, ids, "destroyed equals null", Instantiate, Destroy and FindObjectsOfType.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -29,26 +28,8 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, null, true, false, default, default);
-        }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, false, false, default, default);
-        }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, worldPositionStays, false, default, default);
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, null, false, true, position, rotation);
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, false, true, position, rotation);
-        }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, null); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Instantiate(original, parent); }
 
         // Copies a non-scene object (material, mesh, texture): all fields, collections into new ones.
         internal Object CloneAsset()
@@ -62,7 +43,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0f) { EngineHost.Destroy(obj, t); }
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) { EngineHost.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -75,15 +55,6 @@ namespace UnityEngine
                     if (c is T t) res.Add(t);
             }
             return res.ToArray();
-        }
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return Array.FindAll(FindObjectsOfType<Object>(), type.IsInstanceOfType);
-        }
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
         }
     }
 }

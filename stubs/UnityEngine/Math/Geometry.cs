@@ -27,15 +27,6 @@ namespace UnityEngine
             SetMinMax(Vector3.Min(min, b.min), Vector3.Max(max, b.max));
         }
 
-        public void Expand(float amount) { extents += Vector3.one * (amount * 0.5f); }
-        public void Expand(Vector3 amount) { extents += amount * 0.5f; }
-
-        public bool Contains(Vector3 p)
-        {
-            Vector3 lo = min, hi = max;
-            return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
-        }
-
         public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
     }
 
@@ -44,13 +35,8 @@ namespace UnityEngine
         public float x, y, width, height;
 
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
-        public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
-        public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
         public Vector2 center { get { return new Vector2(x + width * 0.5f, y + height * 0.5f); } }
-        public Vector2 min { get { return new Vector2(xMin, yMin); } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } }
 
         public float xMin { get { return x; } set { width += x - value; x = value; } }
         public float yMin { get { return y; } set { height += y - value; y = value; } }
@@ -61,8 +47,6 @@ namespace UnityEngine
         {
             return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
         }
-
-        public bool Contains(Vector3 p) { return Contains(new Vector2(p.x, p.y)); }
 
         public override string ToString()
         {

@@ -11,7 +11,6 @@ namespace UnityEngine
         public float distance;
         public int triangleIndex;
         public Collider collider;
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public struct LayerMask
@@ -19,17 +18,10 @@ namespace UnityEngine
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
             "Body", "Ghost", "Statel", "Handle", "Connector" };
 
-        public int value;
-
-        public static implicit operator int(LayerMask m) { return m.value; }
-        public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
-
         public static int NameToLayer(string name)
         {
             return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(names, name);
         }
-
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
 
         public static int GetMask(params string[] layerNames)
         {
@@ -91,7 +83,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
 
         // World-space axis-aligned bounds of the shape, set by Prepare.
         internal Vector3 boundsMin, boundsMax;

@@ -1,18 +1,15 @@
 // Stand-in for the game engine's Camera, Light, ReflectionProbe, RenderSettings and QualitySettings (UnityEngine): projection maths and background fills, no drawing.
 namespace UnityEngine
 {
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum DepthTextureMode { None = 0, Depth = 1 }
 
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
         public bool orthographic;
         public float orthographicSize = 5f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float nearClipPlane = 0.3f;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public int cullingMask = -1;
         public DepthTextureMode depthTextureMode;
         public RenderTexture targetTexture;
 
@@ -56,11 +53,6 @@ namespace UnityEngine
             return new Ray(o, orthographic ? transform.forward : o - transform.position);
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 pos)
-        {
-            return transform.position + transform.rotation * ScreenToLocal(pos, pos.z);
-        }
-
         // Pixels of the point, and its distance along forward as z.
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
@@ -70,14 +62,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LightShadows { None, Hard, Soft }
-
-    public class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1f;
-        public LightShadows shadows;
-    }
+    public class Light : Behaviour { }
 
     public class ReflectionProbe : Behaviour
     {

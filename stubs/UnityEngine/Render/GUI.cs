@@ -3,18 +3,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public enum ScaleMode { StretchToFill }
 
     public static class GUI
     {
         public static readonly List<(Rect rect, string text)> drawnLabels = new List<(Rect rect, string text)>();
-        public static Color color = Color.white;
         public static Color contentColor = Color.white;
 
         static GUI()
         {
             EngineHost.FrameStarting += () => drawnLabels.Clear();
-            EngineHost.WorldReset += () => { drawnLabels.Clear(); color = Color.white; contentColor = Color.white; };
+            EngineHost.WorldReset += () => { drawnLabels.Clear(); contentColor = Color.white; };
         }
 
         public static void Label(Rect position, string text) { drawnLabels.Add((position, text)); }
@@ -25,8 +24,6 @@ namespace UnityEngine
 
     public static class Gizmos
     {
-        public static Color color = Color.white;
-
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 }

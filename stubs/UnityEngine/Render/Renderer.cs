@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+    public enum ReflectionProbeUsage { Off, BlendProbes }
     public enum ReflectionProbeMode { Baked, Realtime, Custom }
-    public enum ReflectionProbeRefreshMode { OnAwake, EveryFrame, ViaScripting }
+    public enum ReflectionProbeRefreshMode { OnAwake }
 }
 
 namespace UnityEngine
@@ -110,38 +110,24 @@ namespace UnityEngine
     {
         Vector3[] points = new Vector3[0];
 
-        public float startWidth = 1f, endWidth = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
-        public bool useWorldSpace = true;
 
-        public int positionCount { get { return points.Length; } set { Array.Resize(ref points, value); } }
-        public void SetPosition(int index, Vector3 position) { points[index] = position; }
         public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
     }
 
-    public enum LODFadeMode { None, CrossFade, SpeedTree }
+    public enum LODFadeMode { None }
 
     public struct LOD
     {
         public float screenRelativeTransitionHeight;
         public Renderer[] renderers;
-
-        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
-        {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-            this.renderers = renderers;
-        }
     }
 
     public class LODGroup : Component
     {
         LOD[] lods = new LOD[0];
 
-        public bool enabled = true;
         public LODFadeMode fadeMode;
 
-        public int lodCount { get { return lods.Length; } }
         public void SetLODs(LOD[] value) { lods = (LOD[])value.Clone(); }
-        public LOD[] GetLODs() { return (LOD[])lods.Clone(); }
     }
 }

@@ -6,7 +6,7 @@ using BigGustave;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -55,8 +55,6 @@ namespace UnityEngine
 
         public RenderTexture(int width, int height, int depth) { Allocate(width, height); }
 
-        public void Release() { }
-
         // The screen's pixels, sized like Screen; `render` has every camera without a target draw into it first.
         internal static RenderTexture ScreenPixels(bool render)
         {
@@ -86,8 +84,6 @@ namespace UnityEngine
 
         int Index(int x, int y) { return (Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)) * 4; }
 
-        public Color GetPixel(int x, int y) { return Get(Index(x, y)); }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= w || y >= h) return;
@@ -100,12 +96,6 @@ namespace UnityEngine
             Color[] c = new Color[w * h];
             for (int i = 0; i < c.Length; i++) c[i] = Get(i * 4);
             return c;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            for (int i = 0; i < colors.Length && i < w * h; i++)
-                SetPixel(i % w, i / w, colors[i]);
         }
 
         public void Apply() { }
@@ -171,26 +161,14 @@ namespace UnityEngine
     public class WWW : IEnumerator
     {
         public byte[] bytes { get; private set; }
-        public string error { get; private set; }
-        public bool isDone { get { return true; } }
 
         public WWW(string url)
         {
             try { bytes = File.ReadAllBytes(new Uri(url).LocalPath); }
-            catch (Exception e) { bytes = new byte[0]; error = e.Message; }
+            catch (Exception) { bytes = new byte[0]; }
         }
 
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
-
-        public Texture2D texture
-        {
-            get
-            {
-                Texture2D t = new Texture2D(2, 2);
-                t.LoadImage(bytes);
-                return t;
-            }
-        }
 
         object IEnumerator.Current { get { return null; } }
         bool IEnumerator.MoveNext() { return false; }

@@ -24,17 +24,14 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
-        public Vector2 screenPosition;
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Left }
 
-        public Vector2 position, delta, pressPosition;
+        public Vector2 position;
         public InputButton button;
-        public int pointerId = -1;
         public GameObject pointerEnter, pointerPress, rawPointerPress;
         public RaycastResult pointerCurrentRaycast;
 
@@ -108,8 +105,7 @@ namespace UnityEngine.EventSystems
 
         // Active raycast-target graphics whose screen rect holds the point, front first: a later
         // object in a depth-first walk of the hierarchy is in front (roots ordered by their canvas's
-        // sortingOrder, then creation). A CanvasGroup that does not block raycasts, or a
-        // disabled GraphicRaycaster, above a graphic hides it.
+        // sortingOrder, then creation). A disabled GraphicRaycaster above a graphic hides it.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
@@ -122,23 +118,16 @@ namespace UnityEngine.EventSystems
             }
             hits.Sort((a, b) => Compare(b.Key, a.Key));
             foreach (KeyValuePair<List<int>, Graphic> hit in hits)
-                raycastResults.Add(new RaycastResult { gameObject = hit.Value.gameObject, screenPosition = eventData.position });
+                raycastResults.Add(new RaycastResult { gameObject = hit.Value.gameObject });
         }
 
         static bool Hidden(Transform t)
         {
-            bool groups = true;
             for (; t != null; t = t.parent)
             {
                 GraphicRaycaster raycaster = t.GetComponent<GraphicRaycaster>();
                 if (raycaster != null && !raycaster.enabled)
                     return true;
-                CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (!groups || g == null || !g.enabled)
-                    continue;
-                if (!g.blocksRaycasts)
-                    return true;
-                groups = !g.ignoreParentGroups;
             }
             return false;
         }
@@ -174,7 +163,7 @@ namespace UnityEngine.EventSystems
             PointerEventData data = new PointerEventData(current) { pointerEnter = target, rawPointerPress = target };
             RectTransform rt = target.transform as RectTransform;
             if (rt != null)
-                data.position = data.pressPosition = rt.screenRect.center;
+                data.position = rt.screenRect.center;
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
@@ -207,7 +196,6 @@ namespace UnityEngine.EventSystems
             if (data == null)
                 data = new PointerEventData(es);
             Vector2 pos = Input.mousePosition;
-            data.delta = pos - data.position;
             data.position = pos;
             data.button = PointerEventData.InputButton.Left;
             List<RaycastResult> results = new List<RaycastResult>();
@@ -218,7 +206,6 @@ namespace UnityEngine.EventSystems
 
             if (Input.GetMouseButtonDown(0))
             {
-                data.pressPosition = pos;
                 data.rawPointerPress = over;
                 pressClickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
                 data.pointerPress = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler);

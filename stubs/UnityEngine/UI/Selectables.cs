@@ -6,26 +6,7 @@ namespace UnityEngine.UI
 {
     public class Selectable : UIBehaviour
     {
-        public bool interactable = true;
         public Graphic targetGraphic;
-
-        // Interactable unless a CanvasGroup above says otherwise (up to one that ignores its parents).
-        public bool IsInteractable()
-        {
-            if (!interactable)
-                return false;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (g == null || !g.enabled)
-                    continue;
-                if (!g.interactable)
-                    return false;
-                if (g.ignoreParentGroups)
-                    break;
-            }
-            return true;
-        }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -38,7 +19,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive())
                 onClick.Invoke();
         }
     }
@@ -48,7 +29,6 @@ namespace UnityEngine.UI
         [System.Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
-        public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
         ToggleGroup m_Group;
         bool m_IsOn;
@@ -66,8 +46,6 @@ namespace UnityEngine.UI
         {
             bool changed = m_IsOn != value;
             m_IsOn = value;
-            if (graphic != null)
-                graphic.enabled = value;
             if (!changed)
                 return;
             if (value && m_Group != null)
@@ -78,7 +56,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable())
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive())
                 return;
             bool canSwitchOff = m_Group == null || m_Group.allowSwitchOff;
             Set(canSwitchOff ? !m_IsOn : true, true);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.XR
 {
-    public enum XRNode { LeftEye, RightEye, CenterEye, Head, LeftHand, RightHand, GameController, TrackingReference, HardwareTracker }
+    public enum XRNode { CenterEye }
 
     public static class XRSettings
     {

@@ -215,9 +215,6 @@ public class Global : MonoBehaviour
             }
             Save.inst.ApplyCurrentConnectorData();
             OnStructureChanged();
-            // This return skips the UI refresh and `OnChanged` at the end, so no undo step is
-            // recorded for a selection reset.
-            return;
         }
         else
         {

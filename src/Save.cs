@@ -292,7 +292,7 @@ public class Save : MonoBehaviour
 				quad.sizeX = qData.sizeX;
 				quad.sizeY = qData.sizeY;
 				quad.isMultiSize = qData.isMultiSize;
-				quad.isTurn = qData.isTurn;
+				quad.isTurn = (bool[])qData.isTurn.Clone();
 				quad.isFlipped = qData.isFlipped;
 				quad.isAlone = true; // sphere may be created later, so...
 

@@ -367,6 +367,7 @@ public class Select : MonoBehaviour
 	public void Clear()
     {
 		selected.Clear();
+		overStatel = null;
 		selChanged = true;
 	}
 

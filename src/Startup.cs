@@ -173,12 +173,19 @@ public static class Startup
     }
 
     /// <summary>
-    /// The module's flat triangle: its base on the quad's edge and its tip at the quad's centre.
+    /// The module's flat triangle: its base along the quad's edge and its tip at the quad's centre,
+    /// drawn in by a tenth about its centroid, as a real body sits inside its edge bars; so the
+    /// lines Quad.FindCollision casts along a slot's edges do not graze the neighbouring bodies.
     /// </summary>
     static Mesh Triangle(string name, float scale)
     {
-        return MakeMesh(name, new Vector3[] { new Vector3(-0.5f, 0, 0) * scale, new Vector3(0.5f, 0, 0) * scale,
-            new Vector3(0, 0.5f, 0) * scale }, new int[] { 0, 1, 2, 0, 2, 1 });
+        Vector3 c = new Vector3(0, 0.5f / 3f, 0);
+        Vector3[] v = { new Vector3(-0.5f, 0, 0), new Vector3(0.5f, 0, 0), new Vector3(0, 0.5f, 0) };
+        for (int i = 0; i < v.Length; i++)
+        {
+            v[i] = (c + (v[i] - c) * 0.9f) * scale;
+        }
+        return MakeMesh(name, v, new int[] { 0, 1, 2, 0, 2, 1 });
     }
 
     static void FillGlobal(Global g)

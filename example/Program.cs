@@ -48,6 +48,13 @@ public static class Program
                     Console.WriteLine("no active object named " + w[1]);
                     return false;
                 }
+                // The pointer moves onto the element first, as a user's does, so it leaves the 3D view.
+                RectTransform rect = target.GetComponent<RectTransform>();
+                if (rect != null)
+                {
+                    Input.mousePosition = rect.screenRect.center;
+                    if (Run(0)) return true;
+                }
                 EventSystem.SimulateClick(target);
                 return Run(0);
             case "key":

@@ -10,12 +10,6 @@ using Xunit;
 // The rules of jobs 15-22: the save file's types, what a save keeps, articles.csv and the counts.
 public class FileRuleTests : World
 {
-    static void NewSphere()
-    {
-        Click("bNewSphere");
-        Run(2f);
-    }
-
     [Fact]
     public void SaveDataBinderAllowsOnlyTheSaveTypes()
     {
@@ -83,14 +77,7 @@ public class FileRuleTests : World
         Assert.Contains(" 9", saved[2]);
         Assert.NotEqual("", saved[1]);
         string path = TempPath("rule-free.evocad");
-        Click("SaveToFile", path);
-        Run(1f);
-        Click("bLogo");
-        Run(1f);
-        Click("bNewTriangle");
-        Run(2f);
-        Click("OpenFile", path);
-        Run(1f);
+        SaveAndReopen(path);
         Assert.Equal(saved, Design());
         Assert.DoesNotContain(Global.inst.modules, m => m.IsGhost);
     }

@@ -9,12 +9,6 @@ using Xunit;
 // Jobs 15-22, each through its button and its file dialog.
 public class FileTests : World
 {
-    static void NewSphere()
-    {
-        Click("bNewSphere");
-        Run(2f);
-    }
-
     static (int, int) PngSize(string path)
     {
         Texture2D tex = new Texture2D(2, 2);
@@ -77,14 +71,7 @@ public class FileTests : World
         CamControl.inst.angleX = 50f;
         CamControl.inst.distance = 6f;
         string path = TempPath("file-open.evocad");
-        Click("SaveToFile", path);
-        Run(1f);
-        Click("bLogo");
-        Run(1f);
-        Click("bNewTriangle");
-        Run(2f);
-        Click("OpenFile", path);
-        Run(1f);
+        SaveAndReopen(path);
         Assert.NotNull(Sphere.inst);
         Assert.Equal(56, Global.inst.modules.Count);
         Assert.Equal(new[] { 7, 3 }, Global.inst.style.colors.Take(2));

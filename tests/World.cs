@@ -44,6 +44,27 @@ public abstract class World
         Run(0);
     }
 
+    protected static void NewSphere()
+    {
+        Click("bNewSphere");
+        Run(2f);
+    }
+
+    /// <summary>
+    /// Saves the design to the path, makes a new triangle in its place, then opens the file.
+    /// </summary>
+    protected static void SaveAndReopen(string path)
+    {
+        Click("SaveToFile", path);
+        Run(1f);
+        Click("bLogo");
+        Run(1f);
+        Click("bNewTriangle");
+        Run(2f);
+        Click("OpenFile", path);
+        Run(1f);
+    }
+
     protected static void Key(KeyCode key)
     {
         Input.SetKey(key, true);

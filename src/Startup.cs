@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -68,7 +66,7 @@ public static class Startup
         artObj.AddComponent<Articles>();
         GameObject animObj = Node("Anim", null);
         Anim anim = animObj.AddComponent<Anim>();
-        FillAnim(anim, ui);
+        FillAnim(anim);
         Gallery gallery = Node("Gallery", null).AddComponent<Gallery>();
         GameObject touchObj = Node("TouchControl", null);
         touchObj.AddComponent<TouchControl>();
@@ -108,7 +106,6 @@ public static class Startup
 
         // Switched on in the order the Awake calls need: Global before Articles and Save, UI
         // before Save, the camera before VRControl, and the VR panel before the rig that hides it.
-        prefabs.gameObject.SetActive(false);
         foreach (GameObject go in new GameObject[] { global.gameObject, camObj, pool.gameObject, esObj,
             ui.gameObject, uiVR.gameObject, save.gameObject, select.gameObject, floorObj, artObj, animObj,
             gallery.gameObject, touchObj, vrInit.gameObject, ovrObj })
@@ -577,7 +574,7 @@ public static class Startup
     /// The step-button prefab: a toggle with the step's number, its colour swatch and its remove
     /// button.
     /// </summary>
-    static void FillAnim(Anim anim, UI ui)
+    static void FillAnim(Anim anim)
     {
         ButtonWithText b = Button("StepButton", prefabs, Vector2.zero, new Vector2(30, 30), null, true);
         StepButton step = b.gameObject.AddComponent<StepButton>();

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static OVRInput.Button;
@@ -40,7 +41,14 @@ public class VRTests : World
         Press(PrimaryIndexTrigger, LTouch);
         Run(0.5f);
         Assert.True(UI.inst.vrUIActive);
-        Click("SaveToFile");
+        // The laser points at the menu's save button, and the trigger clicks it.
+        Transform rig = VRControl.inst.transform;
+        Transform save = UI.inst.uiVR.GetComponentsInChildren<ButtonWithText>().First(b => b.name == "SaveToFile").transform;
+        OVRInput.SetControllerPose(RTouch, Vector3.zero, Quaternion.LookRotation(Quaternion.Inverse(rig.rotation) * (save.position - rig.position)));
+        Run(0);
+        Press(PrimaryIndexTrigger, RTouch);
+        Run(0);
+        Assert.True(VRControl.inst.laser.isOverUI);
         Assert.Equal("Save File", TextOf("VRKeyboardTitle"));
         for (int i = 0; i < "New model".Length; i++)
         {

@@ -195,16 +195,12 @@ namespace UnityEngine.EventSystems
                 return;
             if (data == null)
                 data = new PointerEventData(es);
-            Vector2 pos = Input.mousePosition;
-            data.position = pos;
             data.button = PointerEventData.InputButton.Left;
-            List<RaycastResult> results = new List<RaycastResult>();
-            es.RaycastAll(data, results);
-            data.pointerCurrentRaycast = results.Count > 0 ? results[0] : new RaycastResult();
-            GameObject over = data.pointerCurrentRaycast.gameObject;
+            GameObject over = Over(es, data);
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = over };
             EnterExit(over);
 
-            if (Input.GetMouseButtonDown(0))
+            if (PressedDown())
             {
                 data.rawPointerPress = over;
                 pressClickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
@@ -212,7 +208,7 @@ namespace UnityEngine.EventSystems
                 if (data.pointerPress == null)
                     data.pointerPress = pressClickHandler;
             }
-            if (Input.GetMouseButtonUp(0))
+            if (Released())
             {
                 ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
                 GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
@@ -221,6 +217,19 @@ namespace UnityEngine.EventSystems
                 data.pointerPress = data.rawPointerPress = pressClickHandler = null;
             }
         }
+
+        // The front UI element under the mouse.
+        protected virtual GameObject Over(EventSystem es, PointerEventData eventData)
+        {
+            eventData.position = Input.mousePosition;
+            List<RaycastResult> results = new List<RaycastResult>();
+            es.RaycastAll(eventData, results);
+            return results.Count > 0 ? results[0].gameObject : null;
+        }
+
+        protected virtual bool PressedDown() { return Input.GetMouseButtonDown(0); }
+
+        protected virtual bool Released() { return Input.GetMouseButtonUp(0); }
 
         void EnterExit(GameObject over)
         {

@@ -77,6 +77,7 @@ public static class Startup
         // The camera rig puts the hands where the controllers are, each frame before VRControl.
         OVRCameraRig cameraRig = rig.AddComponent<OVRCameraRig>();
         VRControl vr = rig.AddComponent<VRControl>();
+        vr.dragRotateSpeed = 100f;
         vr.handRight = Node("HandRight", rig.transform).transform;
         vr.handLeft = Node("HandLeft", rig.transform).transform;
         cameraRig.rightHandAnchor = vr.handRight;
@@ -115,6 +116,8 @@ public static class Startup
         uiVR.transform.SetParent(vr.uiParent, false);
         // The VR panel's messages show before the eyes: the message parent follows the camera in VR.
         uiVR.message.transform.SetParent(vr.vrMessageParent, false);
+        uiVR.message.transform.localPosition = new Vector3(0, 0, 1f);
+        uiVR.message.transform.localScale = Vector3.one * 0.0005f;
         vr.collPlane.SetActive(true);
         rig.SetActive(true);
     }

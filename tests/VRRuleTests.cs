@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static OVRInput.Button;
 using static OVRInput.Controller;
@@ -21,7 +22,6 @@ public class VRRuleTests : World
         rig = VRControl.inst.transform;
         rig.position = new Vector3(0f, 0f, -4f);
         rig.eulerAngles = Vector3.zero;
-        VRControl.inst.dragRotateSpeed = 100f;
         Hand(RTouch, 0.2f, 0f);
         Hand(LTouch, -0.2f, 0f);
     }
@@ -77,8 +77,12 @@ public class VRRuleTests : World
         Run(0.5f);
         Assert.Equal(yaw + 10f, Yaw, 2);
 
-        // Walking, the grips do nothing.
+        // Walking, the grips do nothing; the message hangs a metre before the eyes.
         Key(KeyCode.F);
+        Text message = UI.inst.message;
+        Assert.True(message.gameObject.activeInHierarchy);
+        Assert.True((Camera.main.transform.InverseTransformPoint(message.transform.position) - Vector3.forward).magnitude < 1e-3f);
+        Assert.Equal(0.0005f, message.transform.lossyScale.x, 6);
         yaw = Yaw;
         Grip(RTouch, true);
         Hand(RTouch, 0.9f, 0f);

@@ -401,9 +401,6 @@ public static class Startup
             view.gameObject.AddComponent<GameView>();
         }
         ui.background = Picture("Background", t, new Vector2(640, 360), new Vector2(1280, 720), false);
-        ui.blackness = Picture("Blackness", t, new Vector2(640, 360), new Vector2(1280, 720), false);
-        ui.blackness.color = Color.black;
-        ui.blackness.gameObject.SetActive(false);
 
         ui.interfaceGroup = Group("Interface", t);
         ui.buttonsParent = ui.interfaceGroup.gameObject;
@@ -437,6 +434,10 @@ public static class Startup
         Button("Exit", bp, () => Global.inst.Exit());
         Button("OpenGallery", bp, () => Gallery.inst.OpenGallery(false));
         Button("ToggleInterface", t, () => ui.ToggleInterface());
+        // The black screen covers the toolbar and catches the pointer; the intro is in front of it.
+        ui.blackness = Picture("Blackness", t, new Vector2(640, 360), new Vector2(1280, 720), true);
+        ui.blackness.color = Color.black;
+        ui.blackness.gameObject.SetActive(false);
 
         ui.sizes = new ButtonWithText[4];
         for (int i = 0; i < ui.sizes.Length; i++)

@@ -13,4 +13,17 @@ public class StartTests : World
         Assert.True(UI.inst.bNewTriangle.gameObject.activeSelf);
         Assert.False(UI.inst.logo.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void TheBlackScreenKeepsTheToolbarFromThePointer()
+    {
+        ClickAt(GameObject.Find("OpenGallery").transform.position);
+        ClickAt(GameObject.Find("ToggleInterface").transform.position);
+        Assert.False(UI.inst.galRootObject.activeSelf);
+        Assert.Equal(1f, UI.inst.interfaceGroup.alpha);
+        ClickAt(UI.inst.bNewSphere.transform.position);
+        Run(2f);
+        Assert.NotNull(Sphere.inst);
+        Assert.False(UI.inst.blackness.gameObject.activeSelf);
+    }
 }

@@ -500,9 +500,15 @@ public static class Startup
         // A click on the panel's background closes the gallery without opening anything.
         ui.galBackground.gameObject.AddComponent<Button>().onClick.AddListener(() => Gallery.inst.CloseGallery());
         ui.galScrollBar = Picture("galScrollBar", ui.galRootObject.transform, new Vector2(1130, 330), new Vector2(10, 500), true).rectTransform;
+        // A scroll view: the content hangs from the panel's top, and the panel masks it.
         ui.galContent = Node("galContent", ui.galRootObject.transform).AddComponent<RectTransform>();
         ui.galContent.sizeDelta = new Vector2(1000, 500);
-        ui.galContent.transform.position = new Vector3(640, 330, 0);
+        ui.galContent.pivot = new Vector2(0.5f, 1f);
+        ui.galContent.transform.position = new Vector3(640, 580, 0);
+        ScrollRect scroll = ui.galRootObject.AddComponent<ScrollRect>();
+        scroll.content = ui.galContent;
+        scroll.scrollSensitivity = 145f;
+        ui.galRootObject.AddComponent<RectMask2D>();
         ui.galLoadingText = Label("galLoadingText", ui.galRootObject.transform, "Loading...", false);
         ui.galRootObject.SetActive(false);
 

@@ -101,6 +101,7 @@ public class FileTests : World
     {
         string a = Path.Combine(Gallery.inst.galleryFolder, "FileTestsA");
         string b = Path.Combine(Gallery.inst.galleryFolder, "FileTestsB");
+        string copies = Path.Combine(Gallery.inst.galleryFolder, "FileTestsC");
         try
         {
             Click("bNewTriangle");
@@ -114,6 +115,12 @@ public class FileTests : World
             Click("SaveToFile", b);
             Run(1f);
 
+            // Sixteen designs, four rows: more than the panel holds.
+            for (int i = 0; i < 14; i++)
+            {
+                File.Copy(a + ".evocad", copies + i.ToString("00") + ".evocad", true);
+            }
+
             Click("OpenGallery");
             Run(0.5f);
             ButtonWithText[] buttons = UI.inst.galContent.GetComponentsInChildren<ButtonWithText>();
@@ -122,7 +129,16 @@ public class FileTests : World
                 Assert.Contains(buttons, x => x.name == Path.GetFileName(s) && x.openFilePath == s + ".evocad"
                     && x.image.sprite != null);
             }
-            Click("FileTestsA");
+            // The list starts at the panel's top; the wheel over it brings the last row in.
+            Rect panel = ((RectTransform)UI.inst.galRootObject.transform).screenRect;
+            Assert.Equal(panel.yMax - Gallery.inst.spacing / 2, buttons.Max(x => ((RectTransform)x.transform).screenRect.yMax), 1);
+            Transform last = buttons.Last(x => x.name == "FileTestsC13").transform;
+            Assert.True(last.position.y < panel.yMin);
+            Input.mousePosition = new Vector3(640, 330, 0);
+            Input.SetAxis("Mouse ScrollWheel", -1f);
+            Run(0);
+            Assert.True(panel.Contains(last.position));
+            ClickAt(last.position);
             Run(1f);
             Assert.False(UI.inst.galRootObject.activeSelf);
             Assert.Null(Sphere.inst);
@@ -130,10 +146,9 @@ public class FileTests : World
         }
         finally
         {
-            foreach (string s in new[] { a, b })
+            foreach (string s in Directory.GetFiles(Gallery.inst.galleryFolder, "FileTests*"))
             {
-                File.Delete(s + ".evocad");
-                File.Delete(s + ".png");
+                File.Delete(s);
             }
         }
     }

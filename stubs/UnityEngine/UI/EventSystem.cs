@@ -10,6 +10,7 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
 
     public class UIBehaviour : MonoBehaviour
     {
@@ -30,7 +31,7 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton { Left }
 
-        public Vector2 position;
+        public Vector2 position, scrollDelta;
         public InputButton button;
         public GameObject pointerEnter, pointerPress, rawPointerPress;
         public RaycastResult pointerCurrentRaycast;
@@ -47,6 +48,7 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, d) => h.OnPointerDown((PointerEventData)d);
         public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, d) => h.OnPointerUp((PointerEventData)d);
         public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick((PointerEventData)d);
+        public static readonly EventFunction<IScrollHandler> scrollHandler = (h, d) => h.OnScroll((PointerEventData)d);
 
         // The handlers on target: components of type T that are enabled on an active object.
         static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
@@ -105,7 +107,8 @@ namespace UnityEngine.EventSystems
 
         // Active raycast-target graphics whose screen rect holds the point, front first: a later
         // object in a depth-first walk of the hierarchy is in front (roots ordered by their canvas's
-        // sortingOrder, then creation). A disabled GraphicRaycaster above a graphic hides it.
+        // sortingOrder, then creation). A disabled GraphicRaycaster above a graphic hides it, and a
+        // RectMask2D above it hides it outside the mask's rect.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
@@ -113,7 +116,7 @@ namespace UnityEngine.EventSystems
             foreach (Graphic g in FindObjectsOfType<Graphic>())
             {
                 RectTransform rt = g.rectTransform;
-                if (g.enabled && g.raycastTarget && rt != null && rt.screenRect.Contains(eventData.position) && !Hidden(g.transform))
+                if (g.enabled && g.raycastTarget && rt != null && rt.screenRect.Contains(eventData.position) && !Hidden(g.transform, eventData.position))
                     hits.Add(new KeyValuePair<List<int>, Graphic>(DepthKey(g.transform), g));
             }
             hits.Sort((a, b) => Compare(b.Key, a.Key));
@@ -121,12 +124,15 @@ namespace UnityEngine.EventSystems
                 raycastResults.Add(new RaycastResult { gameObject = hit.Value.gameObject });
         }
 
-        static bool Hidden(Transform t)
+        static bool Hidden(Transform t, Vector2 position)
         {
             for (; t != null; t = t.parent)
             {
                 GraphicRaycaster raycaster = t.GetComponent<GraphicRaycaster>();
                 if (raycaster != null && !raycaster.enabled)
+                    return true;
+                RectMask2D mask = t.GetComponent<RectMask2D>();
+                if (mask != null && mask.enabled && !((RectTransform)t).screenRect.Contains(position))
                     return true;
             }
             return false;
@@ -177,7 +183,8 @@ namespace UnityEngine.EventSystems
 
     // Each frame: the front UI element under the mouse gets pointer enter (it and its parents up
     // to the one shared with the previous element, which get exit); a left press and release over
-    // the same click handler sends down, up and click.
+    // the same click handler sends down, up and click. The wheel scrolls the nearest scroll
+    // handler from that element upward.
     public class StandaloneInputModule : BaseInputModule
     {
         PointerEventData data;
@@ -199,6 +206,9 @@ namespace UnityEngine.EventSystems
             GameObject over = Over(es, data);
             data.pointerCurrentRaycast = new RaycastResult { gameObject = over };
             EnterExit(over);
+            data.scrollDelta = new Vector2(0, Input.GetAxis("Mouse ScrollWheel"));
+            if (data.scrollDelta.y != 0)
+                ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.scrollHandler);
 
             if (PressedDown())
             {

@@ -75,4 +75,31 @@ namespace UnityEngine.UI
                     t.isOn = false;
         }
     }
+
+    // A scroll view that is its own viewport: the wheel moves the content up and down, and the
+    // content is kept from leaving the top of the view, or the bottom while it is taller.
+    public class ScrollRect : UIBehaviour, IScrollHandler
+    {
+        public RectTransform content;
+        public float scrollSensitivity = 1;
+
+        public void OnScroll(PointerEventData eventData)
+        {
+            content.anchoredPosition -= new Vector2(0, eventData.scrollDelta.y * scrollSensitivity);
+            LateUpdate();
+        }
+
+        void LateUpdate()
+        {
+            Rect view = ((RectTransform)transform).rect, r = content.rect;
+            float top = view.yMax - r.yMax;
+            float y = Mathf.Clamp(content.anchoredPosition.y, top, Mathf.Max(top, view.yMin - r.yMin));
+            content.anchoredPosition = new Vector2(content.anchoredPosition.x, y);
+        }
+    }
+
+    // Hides the graphics under it from the pointer outside its own rect.
+    public class RectMask2D : UIBehaviour
+    {
+    }
 }

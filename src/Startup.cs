@@ -516,6 +516,11 @@ public static class Startup
         ui.animPlay = Button("animPlay", bp, new Vector2(24, 20), new Vector2(40, 30), () => Anim.inst.TogglePlay(), false).gameObject.AddComponent<PlayButton>();
         ui.animPlay.image = ui.animPlay.GetComponent<ButtonWithText>().image;
         ui.animPlay.text = ui.animPlay.GetComponent<ButtonWithText>().text;
+        // Blank placeholder icons: play and pause, each plain and for draft mode.
+        ui.animPlay.sprPlay = Sprite.Create(blank, new Rect(0, 0, 1, 1), Vector2.zero);
+        ui.animPlay.sprPause = Sprite.Create(blank, new Rect(0, 0, 1, 1), Vector2.zero);
+        ui.animPlay.sprPlayDraft = Sprite.Create(blank, new Rect(0, 0, 1, 1), Vector2.zero);
+        ui.animPlay.sprPauseDraft = Sprite.Create(blank, new Rect(0, 0, 1, 1), Vector2.zero);
         ui.animAdd = Button("animAdd", bp, new Vector2(66, 20), new Vector2(40, 30), () => Anim.inst.NewStep(), false);
         ui.animFadeMinus = Button("animFadeMinus", bp, new Vector2(108, 20), new Vector2(40, 30), () => Anim.inst.ChangeFade(-1), false);
         ui.animFadePlus = Button("animFadePlus", bp, new Vector2(150, 20), new Vector2(40, 30), () => Anim.inst.ChangeFade(1), false);

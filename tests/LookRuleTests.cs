@@ -117,11 +117,6 @@ public class LookRuleTests : World
     {
         UI ui = UI.inst;
         PlayButton play = ui.animPlay;
-        Texture2D tex = new Texture2D(1, 1);
-        play.sprPlay = Sprite.Create(tex, new Rect(0, 0, 1, 1), Vector2.zero);
-        play.sprPause = Sprite.Create(tex, new Rect(0, 0, 1, 1), Vector2.zero);
-        play.sprPlayDraft = Sprite.Create(tex, new Rect(0, 0, 1, 1), Vector2.zero);
-        play.sprPauseDraft = Sprite.Create(tex, new Rect(0, 0, 1, 1), Vector2.zero);
         Click("animPlay");
         Assert.Same(play.sprPause, play.image.sprite);
         Click("animFadeMinus"); // fade 0: the minus button is disabled

@@ -758,6 +758,7 @@ public class Global : MonoBehaviour
             mod.style.texKind = TexKinds.parent;
             mod.UpdateBody();
         }
+        UI.inst.SelectCurTex();
         UpdateMultiSize();
         OnStructureChanged();
         OnChanged();
@@ -812,6 +813,7 @@ public class Global : MonoBehaviour
             mod.style.colors[Anim.inst.CurStep] = -1;
             mod.UpdateBodyColor();
         }
+        UI.inst.SelectCurColor();
         OnColorChanged();
         OnChanged();
     }

@@ -154,7 +154,7 @@ public class DesignTests : World
         Click("colors7");
         Assert.Equal((7, -1, palette[7]), (a.style.colors[0], b.style.colors[0], Emission(a)));
         Click("ResetColor");
-        Assert.Equal((-1, palette[5]), (a.style.colors[0], Emission(a)));
+        Assert.Equal((-1, palette[5], true, false), (a.style.colors[0], Emission(a), UI.inst.colors[5].isOn, UI.inst.colors[7].isOn));
         ClickAt(Nothing);
         Click("animAdd");
         Click("colors3");
@@ -179,7 +179,7 @@ public class DesignTests : World
         Click("texs2");
         Assert.Equal((TexKinds.hole, TexKinds.lens, ModelKind.M3H), (m.style.texKind, Global.inst.style.texKind, m.GetBody.model.kind));
         Click("ResetTexKind");
-        Assert.Equal((TexKinds.parent, ModelKind.M3L_in), (m.style.texKind, m.GetBody.model.kind));
+        Assert.Equal((TexKinds.parent, ModelKind.M3L_in, false), (m.style.texKind, m.GetBody.model.kind, UI.inst.texs[2].isOn));
     }
 
     [Fact]

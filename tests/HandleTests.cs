@@ -119,6 +119,7 @@ public class HandleTests : World
     [Fact]
     public void CameraOrbitsPansAndZoomsByMouseAndTouch()
     {
+        Restart(false, true);
         Click("bNewSphere");
         Run(3f);
         CamControl cam = CamControl.inst;
@@ -140,11 +141,13 @@ public class HandleTests : World
         Zoomed(1f);
         Assert.True(cam.distance < distance);
 
+        // A pinch that starts on the design zooms and selects nothing.
         distance = cam.distance;
-        Touches(TouchPhase.Began, 900, 300, 1000, 300);
-        Touches(TouchPhase.Moved, 850, 300, 1050, 300);
-        Touches(TouchPhase.Ended, 850, 300, 1050, 300);
+        Touches(TouchPhase.Began, 590, 400, 690, 400);
+        Touches(TouchPhase.Moved, 540, 400, 740, 400);
+        Touches(TouchPhase.Ended, 540, 400, 740, 400);
         Assert.Equal(distance / Mathf.Sqrt(2), cam.distance, 3);
+        Assert.Empty(Select.inst.selected);
 
         Vector3 offset = cam.offsetPos;
         Touches(TouchPhase.Began, 900, 200, 1000, 200, 950, 250);

@@ -16,7 +16,16 @@ public abstract class World
 {
     protected World(bool vr = false)
     {
+        Restart(vr, false);
+    }
+
+    /// <summary>
+    /// An empty world and the start again; touch is whether the device reports a touch screen.
+    /// </summary>
+    protected static void Restart(bool vr, bool touch)
+    {
         EngineHost.ResetWorld();
+        Input.touchSupported = touch;
         Screen.SetResolution(1280, 720, false);
         XRSettings.enabled = vr;
         Startup.Load();

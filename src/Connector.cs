@@ -226,7 +226,7 @@ public class Connector : Model
 		else
 		{
 			var oneSide = CanSwitch(null);
-			if (oneSide == 2)
+			if (oneSide == 2 || oneSide == 0)
 				done1 = true;
 			else if (oneSide == 3)
 				done2 = true;
@@ -868,8 +868,9 @@ public class Connector : Model
 					Debug.Log("Wrong Z direction of quad " + i + ", curSign " + sign + " , but sign " + zSign);
 					return false;
 				}
-				zSign = sign;
 			}
+			else
+				zSign = sign;
 		}
 
 		if (quads[0].quad != null)
@@ -1929,9 +1930,9 @@ public class Connector : Model
 		if (isChanged)
 		{
 			// Repeats until a full pass changes nothing, because syncing one module can change an
-			// axis that a module already visited depends on. The result of the inner call is
-			// ignored, so a conflict found on a later pass still returns true here.
-			ResolveConnectorLinks();
+			// axis that a module already visited depends on. A conflict found on a later pass
+			// returns false here too.
+			return ResolveConnectorLinks();
 		}
 
 		return true;

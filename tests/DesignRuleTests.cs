@@ -106,6 +106,12 @@ public class DesignRuleTests : World
         // One switchable line switches at the first click.
         ClickAt(ScreenPos(shared.transform.position));
         Assert.Equal((2, ModelKind.R), (At(0.5f, -1).Kind, shared.conKind));
+        // Quads on both sides of the plane of axes 0 and 1 are refused.
+        Vector3 normal = Vector3.Cross(shared.axes[0].axis, shared.axes[1].axis);
+        Quad[] sides = shared.owners.Select(o => o.GetComponent<Module>().Parent).Distinct().ToArray();
+        sides[0].transform.position += normal * 0.1f;
+        sides[1].transform.position -= normal * 0.1f;
+        Assert.False(shared.ResolveConnector());
     }
 
     [Fact]

@@ -166,8 +166,12 @@ public class ModelsPool : MonoBehaviour
                             Debug.LogError("Unknown material in ref mapping : " + m.matMappingRef[i].sharedMaterials[j].name + ", mesh is " + m.matMappingRef[i].name);
                         }
 
-                        // The low reference array is indexed with the same i and j, so it must be
-                        // at least as long and hold as many materials.
+                        // The low reference array is indexed with the same i and j; a mesh without
+                        // a low reference for this row keeps its low mapping at 0.
+                        if (m.matMappingRefLow == null || i >= m.matMappingRefLow.Length)
+                        {
+                            continue;
+                        }
                         if (m.matMappingRefLow[i].sharedMaterials[j].name == "Body" || m.matMappingRefLow[i].sharedMaterials[j].name == "Material #2146")
                         {
                             m.matMappingLow[i, 0] = j;

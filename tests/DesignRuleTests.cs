@@ -70,6 +70,17 @@ public class DesignRuleTests : World
         Assert.Contains(e1, pool.GetModels(ModelKind.E1));
         e1.RemoveOwner(o2);
         Assert.DoesNotContain(e1, pool.GetModels(ModelKind.E1));
+
+        // A mesh without low references still maps its materials, and the pool starts.
+        pool.gameObject.SetActive(false);
+        GameObject copy = Object.Instantiate(pool.gameObject);
+        ModelsPool second = copy.GetComponent<ModelsPool>();
+        MeshDesc fkse = second.meshes[(int)ModelKind.M1FKSE_in];
+        fkse.matMappingRefLow = new MeshRenderer[0];
+        copy.SetActive(true);
+        Assert.Equal((1, 3), (fkse.matMapping[0, 1], fkse.matMapping[3, 3]));
+        Assert.NotNull(second.models);
+        Assert.NotNull(second.textilePool);
     }
 
     [Fact]

@@ -401,7 +401,8 @@ public class Strip : MonoBehaviour
 		Vector3 newSize = size - Vector3.Scale(size, axis) + (axis * Mathf.Floor(handle.Val));
 		Vector3 deltaVector = newSize - oldSize;
 
-		if (flip < 0)
+		// The pattern shifts only when the negative side gains or loses an odd number of tiles.
+		if (flip < 0 && deltaSize % 2 != 0)
 		{
 			if (Mathf.RoundToInt(newAVal) % 2 == 0)
 			{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 
 public class Articles : MonoBehaviour {
@@ -126,7 +127,7 @@ public class Articles : MonoBehaviour {
 				}
 
 				string[] strs = s.Split(new char[] { ' ' });
-				pack.count = float.Parse(strs[0]);
+				pack.count = float.Parse(strs[0], CultureInfo.InvariantCulture);
 				pack.name = strs[1];
 				elements.Add(pack);
 			}
@@ -152,10 +153,10 @@ public class Articles : MonoBehaviour {
 				el.isSingle = true;
 
 				el.weight = new float[1];
-				el.weight[0]= float.Parse(arr[2]);
+				el.weight[0]= float.Parse(arr[2], CultureInfo.InvariantCulture);
 
 				el.price = new float[1];
-				el.price[0] = float.Parse(arr[6]);
+				el.price[0] = float.Parse(arr[6], CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -165,16 +166,16 @@ public class Articles : MonoBehaviour {
 				// column 5 and index 3 (180) from column 2, matching the size index used
 				// everywhere else.
 				el.weight = new float[4];
-				el.weight[0] = float.Parse(arr[5]);
-				el.weight[1] = float.Parse(arr[4]);
-				el.weight[2] = float.Parse(arr[3]);
-				el.weight[3] = float.Parse(arr[2]);
+				el.weight[0] = float.Parse(arr[5], CultureInfo.InvariantCulture);
+				el.weight[1] = float.Parse(arr[4], CultureInfo.InvariantCulture);
+				el.weight[2] = float.Parse(arr[3], CultureInfo.InvariantCulture);
+				el.weight[3] = float.Parse(arr[2], CultureInfo.InvariantCulture);
 
 				el.price = new float[4];
-				el.price[0] = float.Parse(arr[9]);
-				el.price[1] = float.Parse(arr[8]);
-				el.price[2] = float.Parse(arr[7]);
-				el.price[3] = float.Parse(arr[6]);
+				el.price[0] = float.Parse(arr[9], CultureInfo.InvariantCulture);
+				el.price[1] = float.Parse(arr[8], CultureInfo.InvariantCulture);
+				el.price[2] = float.Parse(arr[7], CultureInfo.InvariantCulture);
+				el.price[3] = float.Parse(arr[6], CultureInfo.InvariantCulture);
 			}
 			elements.Add(arr[1], el);
 		}

@@ -671,15 +671,14 @@ public class UI : MonoBehaviour
     if(articleables.Count == 0) return;
 
     int counter = 0;
+    if(updateArticleLastInd > articleables.Count-1) updateArticleLastInd = 0;
     int lastInd = updateArticleLastInd;
-    updateArticleLastInd++;
 
-    while(counter < 10 && updateArticleLastInd != lastInd) {
-        if(updateArticleLastInd > articleables.Count-1) updateArticleLastInd = 0;
+    do {
         articleables[updateArticleLastInd].UpdateArticleVisibility();
         counter++;
-        updateArticleLastInd++;
-    }
+        updateArticleLastInd = (updateArticleLastInd + 1) % articleables.Count;
+    } while(counter < 10 && updateArticleLastInd != lastInd);
   }
 
   /// <summary>

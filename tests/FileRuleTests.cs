@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -158,5 +159,45 @@ public class FileRuleTests : World
         spec = Articles.inst.GenerateArticles(false);
         Assert.Contains("Triangles - 56 pcs.", spec);
         Assert.DoesNotContain("Modules", spec);
+
+        // The file's numbers keep their dots where the system writes decimals with a comma.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Restart(false, false);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        NewSphere();
+        Assert.Contains("Weight - 290.70 kg.", Articles.inst.GenerateArticles(false));
+    }
+
+    class Part : IArticleable
+    {
+        public int updates;
+        public bool IsShowArticle() { return false; }
+        public bool IsArticleVisible() { return false; }
+        public float GetVisChangeTime() { return 0; }
+        public ArticleKinds GetArticleKind() { return ArticleKinds.circle; }
+        public void UpdateArticleVisibility() { updates++; }
+        public Vector3 GetArticlePos() { return Vector3.zero; }
+        public string GetArticle() { return ""; }
+    }
+
+    [Fact]
+    public void LabelVisibilityGoesRoundEveryPartInTurn()
+    {
+        Click("bArticles");
+        Part[] parts = { new Part(), new Part(), new Part() };
+        UI.inst.articleables.Clear();
+        UI.inst.articleables.AddRange(parts);
+        for (int i = 0; i < 4; i++)
+        {
+            UI.inst.OnGUI();
+        }
+        Assert.All(parts, p => Assert.Equal(4, p.updates));
     }
 }

@@ -455,10 +455,13 @@ public class UI : MonoBehaviour
     DOTween.To(()=> ArticlesText.color, x=> ArticlesText.color = x, ArtColor, draftAnimDuration).SetTarget(this);
     DOTween.To(()=> uiBGColor, x=> uiBGColor = x, targetBgColor, draftAnimDuration).SetTarget(this);
     DOTween.To(()=> uiFGColor, x=> uiFGColor = x, targetFgColor, draftAnimDuration).SetTarget(this);
-    DOTween.To(()=> animFadeTime.color, x=> animFadeTime.color = x, targetFgColor, draftAnimDuration).SetEase(Ease.OutCubic);
-    DOTween.To(()=> animHoldTime.color, x=> animHoldTime.color = x, targetFgColor, draftAnimDuration).SetEase(Ease.OutCubic);
-    DOTween.To(()=> animFadeText.color, x=> animFadeText.color = x, targetFgColor, draftAnimDuration).SetEase(Ease.OutCubic);
-    DOTween.To(()=> animHoldText.color, x=> animHoldText.color = x, targetFgColor, draftAnimDuration).SetEase(Ease.OutCubic);
+    // The animation labels keep the button alpha that UpdateTextColor gave them above.
+    Color animTextColor = targetFgColor;
+    animTextColor.a = btnColorDefault.a;
+    DOTween.To(()=> animFadeTime.color, x=> animFadeTime.color = x, animTextColor, draftAnimDuration).SetEase(Ease.OutCubic);
+    DOTween.To(()=> animHoldTime.color, x=> animHoldTime.color = x, animTextColor, draftAnimDuration).SetEase(Ease.OutCubic);
+    DOTween.To(()=> animFadeText.color, x=> animFadeText.color = x, animTextColor, draftAnimDuration).SetEase(Ease.OutCubic);
+    DOTween.To(()=> animHoldText.color, x=> animHoldText.color = x, animTextColor, draftAnimDuration).SetEase(Ease.OutCubic);
 
     animPlay.SetPlaying(Anim.inst.IsPlaying);
     UpdateActiveMode();

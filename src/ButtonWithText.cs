@@ -278,9 +278,9 @@ public class ButtonWithText : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     if (openFilePath != string.Empty)
       Gallery.inst.OpenGalleryFile(this);
 
-    // Kill before the press tween so a half-finished hover scale or colour tween cannot fight the
-    // yoyo below.
-    DOTween.Kill(this, false);
+    // Complete before the press tween so a half-finished hover or press tween ends at its end
+    // value and cannot fight the yoyo below.
+    DOTween.Kill(this, true);
 
     // ignore clicks while in busy
     isBusy = true;

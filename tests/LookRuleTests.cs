@@ -189,5 +189,20 @@ public class LookRuleTests : World
         t.SetOn(false);
         Assert.Equal(0.3f, t.image.color.a);
         Assert.Equal(new Color(1, 1, 1, 0.3f), t.text.color);
+
+        // clicked twice before the hover and the first press end: it settles as hovered
+        ButtonWithText plus = ui.animFadePlus;
+        Input.mousePosition = ((RectTransform)plus.transform).screenRect.center;
+        Run(0);
+        for (int i = 0; i < 2; i++)
+        {
+            Input.SetMouseButton(0, true);
+            Run(0);
+            Input.SetMouseButton(0, false);
+            Run(0.05f);
+        }
+        Run(0.5f);
+        Assert.Equal(ui.btnColorOver, plus.image.color);
+        Assert.Equal(new Vector3(ui.btnScaleOver, ui.btnScaleOver, 1), plus.image.transform.localScale);
     }
 }

@@ -944,6 +944,7 @@ public class Global : MonoBehaviour
         Destroy(rt);
 
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
         File.WriteAllBytes(path, bytes);
         inst.ppNonDraft.vignette.enabled = true;
         SetHandles(true);
@@ -978,6 +979,7 @@ public class Global : MonoBehaviour
         Texture2D screenShot = new Texture2D(resWidth, resHeight, TextureFormat.RGB24, false);
         screenShot.ReadPixels(new Rect(0, 0, resWidth, resHeight), 0, 0);
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
         File.WriteAllBytes(path, bytes);
         UI.inst.buttonsParent.SetActive(true);
         UI.inst.ui.vrPartGroup.gameObject.SetActive(true);

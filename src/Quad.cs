@@ -654,9 +654,9 @@ public class Quad : MonoBehaviour
         bool allowDeck = true;
         bool allow45 = false;
 
-        // An S of 1 on either side permits only the 45-degree kind-5 option and rules out the flat
-        // and deck options.
-        if ((conAxisRight.S == 1 && conAxisLeft.S != 1) || (conAxisLeft.S == 1 && conAxisRight.S != -1))
+        // An S of 1 on one side only permits only the 45-degree kind-5 option and rules out the
+        // flat and deck options.
+        if ((conAxisRight.S == 1 && conAxisLeft.S != 1) || (conAxisLeft.S == 1 && conAxisRight.S != 1))
         {
             allow45 = true;
             allowCalvin = false;

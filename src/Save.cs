@@ -493,9 +493,9 @@ public class Save : MonoBehaviour
     {
 		BinaryFormatter bf = new BinaryFormatter();
 		bf.Binder = new SaveDataBinder();
-		FileStream file = File.Open(path, FileMode.Open);
-		SaveData saveData = (SaveData)bf.Deserialize(file);
-		file.Close();
+		SaveData saveData;
+		using (FileStream file = File.Open(path, FileMode.Open))
+			saveData = (SaveData)bf.Deserialize(file);
 
 		LoadSaveData(saveData);
 		ClearUndo();

@@ -654,8 +654,8 @@ public class Quad : MonoBehaviour
         bool allowDeck = true;
         bool allow45 = false;
 
-        // An S of 1 on one side only permits only the 45-degree kind-5 option and rules out the
-        // flat and deck options.
+        // An S of 1 on exactly one side permits only the 45-degree kind-5 option and rules out
+        // the flat and deck options.
         if ((conAxisRight.S == 1 && conAxisLeft.S != 1) || (conAxisLeft.S == 1 && conAxisRight.S != 1))
         {
             allow45 = true;

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static DesignTests;
 
-// The rules under jobs 2-6 and 9-14, and their error paths.
+// The rules under designing a structure, and their error paths.
 public class DesignRuleTests : World
 {
     [Fact]

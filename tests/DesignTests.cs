@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 2-6 and 9-14: designing a structure with the buttons, the mouse and the keys.
+// Designing a structure with the buttons, the mouse and the keys.
 public class DesignTests : World
 {
     internal static readonly Vector3 Nothing = new Vector3(5, 400, 0);  // empty 3D view

@@ -8,7 +8,7 @@ using System.Runtime.Serialization;
 using UnityEngine;
 using Xunit;
 
-// The rules of jobs 15-22: the save file's types, what a save keeps, articles.csv and the counts.
+// The rules of the file work: the save file's types, what a save keeps, articles.csv and the counts.
 public class FileRuleTests : World
 {
     [Fact]

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using Xunit;
 
-// Jobs 15-22, each through its button and its file dialog.
+// Saving, opening, the gallery, environments, export, articles, estimate and pictures, each through its button and its file dialog.
 public class FileTests : World
 {
     static (int, int) PngSize(string path)

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules under jobs 7, 8, 25 and 26: a handle's value from the pointer, Sphere.OnDrag and
+/// The rules under the handles and the camera: a handle's value from the pointer, Sphere.OnDrag and
 /// IsAllowOpen, Strip.OnDrag, and the camera's limits.
 /// </summary>
 public class HandleRuleTests : World

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 7, 8, 25 and 26: the sphere's handles, the free strip's handles, orbit mode and the
+/// The sphere's handles, the free strip's handles, orbit mode and the
 /// camera, driven by mouse, wheel and touches as the example does.
 /// </summary>
 public class HandleTests : World

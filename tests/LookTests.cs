@@ -3,7 +3,7 @@ using UnityEngine.PostProcessing;
 using Xunit;
 
 /// <summary>
-/// Jobs 23, 24, 27, 28, 29 and 31 on a new sphere, one test each.
+/// The look, the animation, the logo, the floor and exit on a new sphere, one test each.
 /// </summary>
 public class LookTests : World
 {

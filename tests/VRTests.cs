@@ -6,7 +6,7 @@ using static OVRInput.Button;
 using static OVRInput.Controller;
 
 /// <summary>
-/// Job 30: VR on the headset stand-in, started with a headset attached.
+/// VR on the headset stand-in, started with a headset attached.
 /// </summary>
 public class VRTests : World
 {

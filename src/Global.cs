@@ -486,18 +486,15 @@ public class Global : MonoBehaviour
                 b.Encapsulate(con.legModel.renderers[0].bounds);
             }
         }
-        List<Model> edges1 = ModelsPool.inst.GetModels(ModelKind.E1);
-        foreach (Model mod in edges1)
+        foreach (Model mod in ModelsPool.inst.GetModels(ModelKind.E1))
         {
             b.Encapsulate(mod.renderers[0].bounds);
         }
-        List<Model> edges2 = ModelsPool.inst.GetModels(ModelKind.E2);
-        foreach (Model mod in edges2)
+        foreach (Model mod in ModelsPool.inst.GetModels(ModelKind.E2))
         {
             b.Encapsulate(mod.renderers[0].bounds);
         }
-        List<Model> edges3 = ModelsPool.inst.GetModels(ModelKind.E3);
-        foreach (Model mod in edges3)
+        foreach (Model mod in ModelsPool.inst.GetModels(ModelKind.E3))
         {
             b.Encapsulate(mod.renderers[0].bounds);
         }
@@ -531,7 +528,7 @@ public class Global : MonoBehaviour
         if (Anim.inst.IsPlaying)
         {
             Color prevc = colors[style.colors[Anim.inst.PrevStep]];
-            // The colour fades from the previous step over that step's fade time. For example,
+            // The colour fades from the previous step over the current step's fade time. For example,
             // with a fade of 2 and a time of 0.5, it is 25% of the way. Fades of 0.1 or less
             // switch instantly.
             c = Color.Lerp(prevc, c, Mathf.Min(1f, 
@@ -829,9 +826,9 @@ public class Global : MonoBehaviour
     public void NewTriangle()
     {
         BeginNew();
-        GameObject qUadO = Instantiate(quadPrefab);
-        qUadO.GetComponent<Quad>().Init(Vector3.zero, Quaternion.identity, 3, false, false);
-        qUadO.GetComponent<Quad>().CreateModule(2, false);
+        GameObject quadObj = Instantiate(quadPrefab);
+        quadObj.GetComponent<Quad>().Init(Vector3.zero, Quaternion.identity, 3, false, false);
+        quadObj.GetComponent<Quad>().CreateModule(2, false);
         EndNew();
     }
 
@@ -914,7 +911,7 @@ public class Global : MonoBehaviour
         int resWidth = 6000;
         // The height keeps the screen's aspect ratio. For example, a 1920x1080 screen gives
         // 6000x3375.
-        int resHeight = (int)(6000f * ((float)Screen.height / (float)Screen.width));
+        int resHeight = (int)(resWidth * ((float)Screen.height / (float)Screen.width));
         StartCoroutine(crTakePhoto(path, resWidth, resHeight));
     }
 
@@ -996,10 +993,10 @@ public class Global : MonoBehaviour
             return;
         }
         string path = StandaloneFileBrowser.SaveFilePanel("Export model", "", "model", "obj");
-        StartCoroutine(сrExportOBJ(path));
+        StartCoroutine(crExportOBJ(path));
     }
 
-    public IEnumerator сrExportOBJ(string path)
+    public IEnumerator crExportOBJ(string path)
     {
         if (path == String.Empty)
             yield break;
@@ -1045,8 +1042,7 @@ public class Global : MonoBehaviour
     public void SetHandles(bool value)
     {
         IsShowHandles = value;
-        DragHandle[] hs = FindObjectsOfType<DragHandle>();
-        foreach (DragHandle h in hs)
+        foreach (DragHandle h in FindObjectsOfType<DragHandle>())
         {
             h.SetVisible(value);
         }

@@ -69,7 +69,7 @@ public class VRKeyboard : MonoBehaviour
                 Global.inst.DoSaveToFile(path);
                 break;
             case VRKeyboardMode.export:
-                Global.inst.StartCoroutine(Global.inst.сrExportOBJ(path));
+                Global.inst.StartCoroutine(Global.inst.crExportOBJ(path));
                 break;
             case VRKeyboardMode.screenshot:
                 Global.inst.StartCoroutine(Global.inst.crSaveScreenshot(path));

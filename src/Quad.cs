@@ -203,7 +203,7 @@ public class Quad : MonoBehaviour
                 break;
             }
 
-        bool ownModules = false;
+        bool hasEmptySlot = false;
         for (int i = 0; i < 4; i++) 
         {
             if (modules[i] != null)
@@ -219,12 +219,12 @@ public class Quad : MonoBehaviour
             }
             else
             {
-                ownModules = true;
+                hasEmptySlot = true;
                 break;
             }
         }
 
-        if (ownModules)
+        if (hasEmptySlot)
             for (int i = 0; i < 4; i++)
                 if (modules[i] != null)
                 {
@@ -395,8 +395,7 @@ public class Quad : MonoBehaviour
         Vector3 up = GetModuleUp(ind);
         Vector3 right = Vector3.Cross(transform.forward, up);
         Vector3 forward = transform.forward;
-        var locModKind = GetModuleKind(ind);
-        var locisFlipped = GetModuleFlipped(ind);
+        var modKind = GetModuleKind(ind);
 
         int moduleHeight = ind == 0 || ind == 2 ? GetSizeX() : GetSizeY();
         // Length is taken equal to height, so a slot is treated as square for this test.
@@ -408,7 +407,7 @@ public class Quad : MonoBehaviour
 
         // Kinds 3 and 4 lean out of the panel plane, so the top point is pushed along forward.
         // Which way it goes depends on isFlipped.
-        if (locModKind == 3 || locModKind == 4)
+        if (modKind == 3 || modKind == 4)
             pos3 += forward * 0.19412f * Global.inst.GetScale(moduleLength) * (isFlipped ? 1 : -1);
 
         if (CheckCollision(pos1, pos2)) return true;
@@ -430,7 +429,6 @@ public class Quad : MonoBehaviour
     public Connector FindCon(int ind, float sign)
     {
         Vector3 pos = GetModulePos(ind);
-        Vector3 up = GetModuleUp(ind);
         Vector3 right = GetModuleRight(ind);
 
         var conCenterPos = pos + right * 0.5f * Global.inst.scale * sign;
@@ -451,12 +449,11 @@ public class Quad : MonoBehaviour
         Vector3 up = GetModuleUp(ind);
         Vector3 right = Vector3.Cross(transform.forward, up);
         Vector3 forward = transform.forward;
-        var locModKind = GetModuleKind(ind);
-        var locisFlipped = GetModuleFlipped(ind);
+        var modKind = GetModuleKind(ind);
 
         var conCenterPos = pos + up * 0.5f * Global.inst.scale;
 
-        if (locModKind == 3 || locModKind == 4)
+        if (modKind == 3 || modKind == 4)
             conCenterPos += forward * 0.19412f * Global.inst.scale * (isFlipped ? 1 : -1);
 
         var conCenter = ModelsPool.inst.FindModel(ModelKind.Connector, conCenterPos);
@@ -620,23 +617,23 @@ public class Quad : MonoBehaviour
         var conLeft = (Connector)target.conLeft;
 
         ConAxis conAxisRight = null;
-        ConAxis conAxisRight2 = null;
+        ConAxis conAxisRightOpposite = null;
         ConAxis conAxisLeft = null;
-        ConAxis conAxisLeft2 = null;
+        ConAxis conAxisLeftOpposite = null;
 
         for (int i = 0; i < 4; i++)
         {
-            // ind2 is the axis opposite i; for example 3 maps to 1.
-            int ind2 = i + 2;
-            if (ind2 > 3)
-                ind2 -= 4;
+            // The axis opposite i; for example 3 maps to 1.
+            int oppositeInd = i + 2;
+            if (oppositeInd > 3)
+                oppositeInd -= 4;
 
             if (conRight.axes[i] != null)
             {
                 if (Connector.Aligned(conRight.axes[i].axis, -target.transform.right))
                 {
                     conAxisRight = conRight.axes[i];
-                    conAxisRight2 = conRight.axes[ind2];
+                    conAxisRightOpposite = conRight.axes[oppositeInd];
                 }
             }
 
@@ -645,7 +642,7 @@ public class Quad : MonoBehaviour
                 if (Connector.Aligned(conLeft.axes[i].axis, target.transform.right))
                 {
                     conAxisLeft = conLeft.axes[i];
-                    conAxisLeft2 = conLeft.axes[ind2];
+                    conAxisLeftOpposite = conLeft.axes[oppositeInd];
                 }
             }
         }
@@ -662,10 +659,10 @@ public class Quad : MonoBehaviour
             allowCalvin = false;
             allowDeck = false;
         }
-        if (conAxisRight.R == 1 || (conAxisRight2 != null && conAxisRight2.R == 1) || conAxisLeft.R == 1 || (conAxisLeft2 != null && conAxisLeft2.R == 1))
+        if (conAxisRight.R == 1 || (conAxisRightOpposite != null && conAxisRightOpposite.R == 1) || conAxisLeft.R == 1 || (conAxisLeftOpposite != null && conAxisLeftOpposite.R == 1))
             allowCalvin = false;
 
-        if (conAxisRight.T == 1 || (conAxisRight2 != null && conAxisRight2.T == 1) || conAxisLeft.T == 1 || (conAxisLeft2 != null && conAxisLeft2.T == 1))
+        if (conAxisRight.T == 1 || (conAxisRightOpposite != null && conAxisRightOpposite.T == 1) || conAxisLeft.T == 1 || (conAxisLeftOpposite != null && conAxisLeftOpposite.T == 1))
             allowDeck = false;
 
         // create center
@@ -710,12 +707,12 @@ public class Quad : MonoBehaviour
 
                 // Deck ghost is hinged 45 degrees around the slot edge. The sign flips for kind 3
                 // and for odd slots so that it folds to the same side.
-                float turnRad = 45;
+                float turnDeg = 45;
                 if (kind == 3 || selectedInd == 1 || selectedInd == 3)
-                    turnRad = -turnRad;
+                    turnDeg = -turnDeg;
 
 
-                Quaternion ghostRotInside = Quaternion.AngleAxis(turnRad, target.transform.right);
+                Quaternion ghostRotInside = Quaternion.AngleAxis(turnDeg, target.transform.right);
                 ghostPos = Global.RotateAround(ghostPos, target.transform.position, ghostRotInside);
                 Quaternion ghostRot = transform.rotation;
                 ghostRot = ghostRotInside * ghostRot;
@@ -731,8 +728,8 @@ public class Quad : MonoBehaviour
                 // check big
                 foreach (var mod in conLeft.owners)
                 {
-                    Module locMod = mod.GetComponent<Module>();
-                    if (locMod.Kind == 5)
+                    Module module = mod.GetComponent<Module>();
+                    if (module.Kind == 5)
                     {
                         m5Invalid = true;
                         break;
@@ -740,8 +737,8 @@ public class Quad : MonoBehaviour
                 }
                 foreach (var mod in conRight.owners)
                 {
-                    Module locMod = mod.GetComponent<Module>();
-                    if (locMod.Kind == 5)
+                    Module module = mod.GetComponent<Module>();
+                    if (module.Kind == 5)
                     {
                         m5Invalid = true;
                         break;
@@ -828,9 +825,9 @@ public class Quad : MonoBehaviour
         {
             if (R1 != -3 && R2 != -3)
             {
-                int R1_l = R1 == -1 ? Global.inst.Size : R1;
-                int R2_l = R2 == -1 ? Global.inst.Size : R2;
-                if (R1_l != R2_l)
+                int size1 = R1 == -1 ? Global.inst.Size : R1;
+                int size2 = R2 == -1 ? Global.inst.Size : R2;
+                if (size1 != size2)
                     return -3;
             }
         }
@@ -917,7 +914,7 @@ public class Quad : MonoBehaviour
     }
     public Quaternion GetModuleLocRot(int ind)
     {
-        // Rotates each slot so that its up points outward from the panel centre.
+        // Rotates each slot so that its up points inward, towards the panel centre.
         return Quaternion.AngleAxis(180 - ind * 90, Vector3.forward);
     }
 
@@ -939,11 +936,11 @@ public class Quad : MonoBehaviour
     /// </summary>
     int GetModuleKind(int ind)
     {
-        int locModKind = kind;
+        int modKind = kind;
         if (isTurn[ind])
-            locModKind = kind == 1 ? 2 : 4;
+            modKind = kind == 1 ? 2 : 4;
 
-        return locModKind;
+        return modKind;
     }
 
     /// <summary>
@@ -951,10 +948,10 @@ public class Quad : MonoBehaviour
     /// </summary>
     bool GetModuleFlipped(int ind)
     {
-        bool locisFlipped = false;
+        bool flipped = false;
         if (kind == 1)
-            locisFlipped = ind == 1 || ind == 3;
-        return locisFlipped;
+            flipped = ind == 1 || ind == 3;
+        return flipped;
     }
 
 
@@ -1086,9 +1083,7 @@ public class Quad : MonoBehaviour
         {
             if (q == this) continue;
             if (q.IsGhost()) continue;
-            bool locFind;
-
-            locFind = false;
+            bool found = false;
 
             for (int i = 0; i < 4; i++)
             {
@@ -1101,15 +1096,15 @@ public class Quad : MonoBehaviour
                     {
                         links[i] = q;
                         q.links[j] = this;
-                        locFind = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (locFind)
+                if (found)
                     break;
             }
-            if (locFind)
+            if (found)
                 continue;
 
             // LINKS CORNERS
@@ -1134,26 +1129,24 @@ public class Quad : MonoBehaviour
 
                         linksCorner[i] = q;
                         q.linksCorner[j] = this;
-                        locFind = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (locFind)
+                if (found)
                     break;
             }
         }
 
         // Links to kind-5 modules use their three edge points and three corner points, with at
-        // most one link of each type per module.
+        // most one edge link, or else one corner link, per module.
         foreach (var m5 in Global.inst.modules)
         {
             if (m5.Kind != 5)
                 continue;
 
-            bool locFind;
-
-            locFind = false;
+            bool found = false;
 
             for (int i = 0; i < 4; i++)
             {
@@ -1166,15 +1159,15 @@ public class Quad : MonoBehaviour
                     {
                         linksM5[i] = m5;
                         m5.linksM5[j] = this;
-                        locFind = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (locFind)
+                if (found)
                     break;
             }
-            if (locFind)
+            if (found)
                 continue;
 
             for (int i = 0; i < 4; i++)
@@ -1188,12 +1181,12 @@ public class Quad : MonoBehaviour
                     {
                         linksCornerM5[i] = m5;
                         m5.linksCornerM5[j] = this;
-                        locFind = true;
+                        found = true;
                         break;
                     }
                 }
 
-                if (locFind)
+                if (found)
                     break;
             }
         }
@@ -1252,7 +1245,7 @@ public class Quad : MonoBehaviour
     /// <summary>
     /// Moves linked parts so that their shared points meet this quad, then recurses from each moved
     /// part. Reaching root again means the loop cannot close, so it returns false. A missing
-    /// back-link leaves ind at -1, and indexing with it throws.
+    /// back-link leaves ind at -1, and the kind-5 branches then index poss with it and throw.
     /// </summary>
     public bool AlignLinks(MonoBehaviour root)
     {

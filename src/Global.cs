@@ -710,7 +710,7 @@ public class Global : MonoBehaviour
             {
                 Select.inst.selected[0].isOut = !Select.inst.selected[0].isOut;
                 Select.inst.selected[0].UpdateBody();
-                Module.SyncLensOutFromModule(Select.inst.selected[0]);
+                Module.SyncInOutFromModule(Select.inst.selected[0]);
             }
             else if (Select.inst.selected.Count == 0 && IsInOutKind(style.texKind) && style.texKind == (TexKinds)kind)
             {

@@ -401,8 +401,6 @@ public class Module : MonoBehaviour, IArticleable {
 
         float sx = Global.inst.GetScale(GetSizeX());
 
-        ModelKind ck = ModelKind.Connector;
-
         // Mixed-size modules get no side edges and no centre connector; only the left and right
         // connectors below are made for them.
         if (!isMultiSize) {
@@ -434,8 +432,7 @@ public class Module : MonoBehaviour, IArticleable {
             }
             else if (kind == 5) {
                 // The shared helper transform is parented here only to turn local offsets into a
-                // world pose, then detached again, so its state after the call does not depend on
-                // this module.
+                // world pose, then detached again, so it is not left as a child of this module.
                 Global.inst.TransHelper.parent = transform;
                 Global.inst.TransHelper.localEulerAngles = 
                     new Vector3(40.790f, -14.639f, -69.05901f);
@@ -486,7 +483,7 @@ public class Module : MonoBehaviour, IArticleable {
                 }
 
                 conCenter = ModelsPool.inst.RequestModel(
-                        ck, GetSizeX(), pos, rot, gameObject); //Connector CENTER
+                        ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector CENTER
                 ((Connector) conCenter).isCenter = true;
                 // The name records kind and both flip states, which makes each connector's pose
                 // case easy to tell apart in the hierarchy. Reading parent.isFlipped here requires
@@ -504,7 +501,7 @@ public class Module : MonoBehaviour, IArticleable {
                     new Vector3(-90f, 0f, -135f),
                     out pos, out rot, GetSizeX());
                 conCenter = ModelsPool.inst.RequestModel(
-                        ck, GetSizeX(), pos, rot, gameObject); //Connector CENTER
+                        ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector CENTER
                 ((Connector) conCenter).isCenter = false;
                 ((Connector) conCenter).isCenter5 = true;
                 conCenter.name = gameObject.name + "_5Center" + 
@@ -519,7 +516,7 @@ public class Module : MonoBehaviour, IArticleable {
                 new Vector3(-180f, -45f, 0f),
                 out pos, out rot, GetSizeX());
             conRight = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector RIGHT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector RIGHT
             ((Connector) conRight).isCenter = false;
             ((Connector) conRight).isCenter5 = false;
             conRight.name = gameObject.name + "_5Right" + 
@@ -531,7 +528,7 @@ public class Module : MonoBehaviour, IArticleable {
                 new Vector3(0f, -135f, -90f),
                 out pos, out rot, GetSizeX());
             conLeft = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector LEFT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector LEFT
             ((Connector) conLeft).isCenter = false;
             ((Connector) conLeft).isCenter5 = false;
             conLeft.name = gameObject.name + "_5Left" + 
@@ -544,7 +541,7 @@ public class Module : MonoBehaviour, IArticleable {
                 new Vector3(45f, -180f, -90f),
                 out pos, out rot, GetSizeX());
             conRight = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector RIGHT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector RIGHT
             ((Connector) conRight).isCenter = false;
             conRight.name = gameObject.name + "_4Right" + 
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
@@ -555,7 +552,7 @@ public class Module : MonoBehaviour, IArticleable {
                 new Vector3(0f, 180f, 90f),
                 out pos, out rot, GetSizeX());
             conLeft = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector LEFT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector LEFT
             ((Connector) conLeft).isCenter = false;
             conLeft.name = gameObject.name + "_4Left" + 
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
@@ -567,7 +564,7 @@ public class Module : MonoBehaviour, IArticleable {
                 new Vector3(0f, 180f, 0f),
                 out pos, out rot, GetSizeX());
             conRight = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector RIGHT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector RIGHT
             ((Connector) conRight).isCenter = false;
             conRight.name = gameObject.name + "_3Right" + 
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
@@ -578,7 +575,7 @@ public class Module : MonoBehaviour, IArticleable {
                 new Vector3(0f, -180f, 90f),
                 out pos, out rot, GetSizeX());
             conLeft = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector LEFT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector LEFT
             ((Connector) conLeft).isCenter = false;
             conLeft.name = gameObject.name + "_3Left" +
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
@@ -596,7 +593,7 @@ public class Module : MonoBehaviour, IArticleable {
                     Vector3.right * 0.5f,
                     new Vector3(0f, 180f, 90f),
                     out pos, out rot, GetSizeX());
-            conRight = ModelsPool.inst.RequestModel(ck, GetSizeX(), 
+            conRight = ModelsPool.inst.RequestModel(ModelKind.Connector, GetSizeX(), 
                     pos, rot, gameObject); //Connector RIGHT
             ((Connector) conRight).isCenter = false;
             conRight.name = gameObject.name + "_2Right" +
@@ -615,7 +612,7 @@ public class Module : MonoBehaviour, IArticleable {
                     new Vector3(135f, 0f, 90f),
                     out pos, out rot, GetSizeX());
             conLeft = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector LEFT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector LEFT
             ((Connector) conLeft).isCenter = false;
             conLeft.name = gameObject.name + "_2Left" +
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
@@ -634,7 +631,7 @@ public class Module : MonoBehaviour, IArticleable {
                     new Vector3(0f, 0f, -180f),
                     out pos, out rot, GetSizeX());
             conRight = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector RIGHT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector RIGHT
             ((Connector) conRight).isCenter = false;
             conRight.name = gameObject.name + "_1Right" + 
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
@@ -661,7 +658,7 @@ public class Module : MonoBehaviour, IArticleable {
                     new Vector3(0f, -180f, 0f),
                     out pos, out rot, GetSizeX());
             conLeft = ModelsPool.inst.RequestModel(
-                    ck, GetSizeX(), pos, rot, gameObject); //Connector LEFT
+                    ModelKind.Connector, GetSizeX(), pos, rot, gameObject); //Connector LEFT
             ((Connector) conLeft).isCenter = false;
             conLeft.name = gameObject.name + "_1Left" + 
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
@@ -1021,13 +1018,11 @@ public class Module : MonoBehaviour, IArticleable {
     }
     /// <summary>
     /// Reuses a quad already within 0.01 units of pos by adding ghosts to it; otherwise spawns a
-    /// new quad there. The angle d2 is computed but not used in the match.
+    /// new quad there. The rotation is not compared.
     /// </summary>
     private void CreateM5Ghost(Vector3 pos, Quaternion rot) {
         foreach (Quad quad in Global.inst.quads) {
-            float d1 = Vector3.Distance(quad.transform.position, pos);
-            float d2 = Quaternion.Angle(rot, quad.transform.rotation);
-            if (d1 < 0.01f) {
+            if (Vector3.Distance(quad.transform.position, pos) < 0.01f) {
                 quad.CreateGhosts(-1);
                 return;
             }
@@ -1177,7 +1172,7 @@ public class Module : MonoBehaviour, IArticleable {
         foreach (Module module in Global.inst.modules) 
             SyncInOutRecursive(module, synced);
     }
-    public static void SyncLensOutFromModule(Module module) {
+    public static void SyncInOutFromModule(Module module) {
         List<Module> synced = new List<Module>();
         SyncInOutRecursive(module, synced);
     }
@@ -1228,8 +1223,9 @@ public class Module : MonoBehaviour, IArticleable {
             // actually flipped.
             bool wasOut = lModule.isOut;
             Vector3 forward = module.body.transform.forward;
-            // Kind 5 bodies are tilted 22.5 degrees about their right axis in UpdateModels, so the
-            // same tilt is applied here before the facing directions are compared.
+            // Kind 5 faces lean 22.5 degrees about their right axis, the tilt UpdateModels gives
+            // their lower edge, so the same tilt is applied here before the facing directions are
+            // compared.
             if (module.kind == 5) {
                 forward = Quaternion.AngleAxis(
                         22.5f, module.transform.right) * forward; 
@@ -1286,12 +1282,12 @@ public class Module : MonoBehaviour, IArticleable {
                     if (linksM5[i].linksM5[j] == this)
                         mInd = j;
                 }
-                Vector3 oldp = poss[i];
-                Vector3 newp = linksM5[i].GetModulePos(mInd);
-                Vector3 delta = oldp - newp;
+                Vector3 pos1 = poss[i];
+                Vector3 pos2 = linksM5[i].GetModulePos(mInd);
+                Vector3 delta = pos1 - pos2;
                 // A tolerance of 0.01 units treats a near miss as already aligned, which stops
                 // endless small corrections.
-                if (Vector3.Distance(oldp, newp) > 0.01f) {
+                if (Vector3.Distance(pos1, pos2) > 0.01f) {
                     if (linksM5[i] == root)
                         return false;
                     linksM5[i].transform.position += delta;
@@ -1309,10 +1305,10 @@ public class Module : MonoBehaviour, IArticleable {
                     if (linksCornerM5[i].linksCornerM5[j] == this)
                         mInd = j;
                 }
-                Vector3 oldp = cornerPoss[i];
-                Vector3 newp = linksCornerM5[i].GetCornerPos(mInd);
-                Vector3 delta = oldp - newp;
-                if (Vector3.Distance(oldp, newp) > 0.01f) {
+                Vector3 pos1 = cornerPoss[i];
+                Vector3 pos2 = linksCornerM5[i].GetCornerPos(mInd);
+                Vector3 delta = pos1 - pos2;
+                if (Vector3.Distance(pos1, pos2) > 0.01f) {
                     if (linksCornerM5[i] == root)
                         return false;
                     linksCornerM5[i].transform.position += delta;

@@ -1211,7 +1211,7 @@ public class Connector : Model
 		// by conKind.
 		UpdateRot();
 
-		bool isS1 = isCenter && (module1.Kind == 1 || module1.Kind == 2);
+		bool isS1 = isCenter && (module1.Kind == (int)ModuleKind.l1 || module1.Kind == (int)ModuleKind.l2);
 		if (isS1)
 		{
 			if (statel1 == null)

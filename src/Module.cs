@@ -95,16 +95,16 @@ public class Module : MonoBehaviour, IArticleable {
                 parent.isTurn[ind] = value;
             isTurn = value;
             if (isTurn) {
-                if (Kind == 1)
-                    Kind = 2;
-                if (Kind == 3)
-                    Kind = 4;
+                if (Kind == (int)ModuleKind.l1)
+                    Kind = (int)ModuleKind.l2;
+                if (Kind == (int)ModuleKind.trs)
+                    Kind = (int)ModuleKind.arch;
             }
             else {
-                if (Kind == 2)
-                    Kind = 1;
-                if (Kind == 4)
-                    Kind = 3;
+                if (Kind == (int)ModuleKind.l2)
+                    Kind = (int)ModuleKind.l1;
+                if (Kind == (int)ModuleKind.arch)
+                    Kind = (int)ModuleKind.trs;
             }
         }
     }
@@ -142,7 +142,7 @@ public class Module : MonoBehaviour, IArticleable {
     public void UpdateSizes() {
         Ind = ind;
         // Kind 5 is always square, so its Y follows X.
-        if (kind == 5)
+        if (kind == (int)ModuleKind.central)
             sizeY = sizeX;
         isMultiSize = GetSizeX() != GetSizeY();
         UpdateBody();
@@ -382,14 +382,14 @@ public class Module : MonoBehaviour, IArticleable {
         
         // Kinds 2, 4 and 5 sit tilted by 22.5 degrees, so the lower edge is tilted to match; a
         // flipped kind 2, and kind 4, tilt the other way.
-        if (kind == 2 ||
-            kind == 4 ||
-            kind == 5) {
-            if (kind == 5) {
+        if (kind == (int)ModuleKind.l2 ||
+            kind == (int)ModuleKind.arch ||
+            kind == (int)ModuleKind.central) {
+            if (kind == (int)ModuleKind.central) {
                 rot = Quaternion.AngleAxis(180f, transform.forward) * rot;
                 rot = Quaternion.AngleAxis(22.5f, transform.right) * rot;
             }
-            else if (kind == 2 && !isFlipped)
+            else if (kind == (int)ModuleKind.l2 && !isFlipped)
                 rot = Quaternion.AngleAxis(22.5f, transform.right) * rot;
             else
                 rot = Quaternion.AngleAxis(-22.5f, transform.right) * rot;
@@ -404,7 +404,7 @@ public class Module : MonoBehaviour, IArticleable {
         // Mixed-size modules get no side edges and no centre connector; only the left and right
         // connectors below are made for them.
         if (!isMultiSize) {
-            if (kind == 1 || kind == 2) {
+            if (kind == (int)ModuleKind.l1 || kind == (int)ModuleKind.l2) {
                 pos = transform.position + transform.up * 0.5f * sx;
                 rot = Quaternion.AngleAxis(-45f, transform.forward)
                       * transform.rotation;
@@ -417,7 +417,7 @@ public class Module : MonoBehaviour, IArticleable {
                 edgeLeft = ModelsPool.inst.RequestModel(ModelKind.E3, 
                         GetSizeX(), pos, rot, gameObject); //EDGE LEFT
             }
-            else if (kind == 3 || kind == 4) {
+            else if (kind == (int)ModuleKind.trs || kind == (int)ModuleKind.arch) {
                 pos = transform.position + transform.up * 0.5f * sx;
                 rot = Quaternion.AngleAxis(-45f, transform.forward)
                       * transform.rotation;
@@ -430,7 +430,7 @@ public class Module : MonoBehaviour, IArticleable {
                 edgeLeft = ModelsPool.inst.RequestModel(ModelKind.E2, 
                         GetSizeX(), pos, rot, gameObject); //EDGE LEFT
             }
-            else if (kind == 5) {
+            else if (kind == (int)ModuleKind.central) {
                 // The shared helper transform is parented here only to turn local offsets into a
                 // world pose, then detached again, so it is not left as a child of this module.
                 Global.inst.TransHelper.parent = transform;
@@ -457,13 +457,13 @@ public class Module : MonoBehaviour, IArticleable {
                         Global.inst.TransHelper.rotation, gameObject); //EDGE LEFT
             }
 
-            if (kind != 5) {
+            if (kind != (int)ModuleKind.central) {
                 pos = transform.position + transform.up * 0.5f * sx;
                 rot = transform.rotation;
 
                 // For kinds 3 and 4 the centre connector is pulled back along forward by a fixed
                 // amount for each size index 0 to 3; any other size leaves the offset at 0.
-                if (kind == 3 || kind == 4) {
+                if (kind == (int)ModuleKind.trs || kind == (int)ModuleKind.arch) {
                     float offset = 0;
                     switch (GetSizeX()) {
                         case 0:
@@ -509,7 +509,7 @@ public class Module : MonoBehaviour, IArticleable {
             }
         }
        
-        if (kind == 5) {
+        if (kind == (int)ModuleKind.central) {
             Global.inst.LocalToGlobal(
                 transform,
                 Vector3.right * 0.5f,
@@ -534,7 +534,7 @@ public class Module : MonoBehaviour, IArticleable {
             conLeft.name = gameObject.name + "_5Left" + 
                     "_flip_" + IsFlipped;
         }
-        else if (kind == 4) {
+        else if (kind == (int)ModuleKind.arch) {
             Global.inst.LocalToGlobal(
                 transform,
                 Vector3.right * 0.5f,
@@ -557,7 +557,7 @@ public class Module : MonoBehaviour, IArticleable {
             conLeft.name = gameObject.name + "_4Left" + 
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
         }
-        else if (kind == 3) {
+        else if (kind == (int)ModuleKind.trs) {
             Global.inst.LocalToGlobal(
                 transform,
                 Vector3.right * 0.5f,
@@ -580,7 +580,7 @@ public class Module : MonoBehaviour, IArticleable {
             conLeft.name = gameObject.name + "_3Left" +
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
         }
-        else if (kind == 2) {
+        else if (kind == (int)ModuleKind.l2) {
             if (!isFlipped)
                 Global.inst.LocalToGlobal(
                     transform,
@@ -617,7 +617,7 @@ public class Module : MonoBehaviour, IArticleable {
             conLeft.name = gameObject.name + "_2Left" +
                     "_flip_" + IsFlipped + "_quadFlip_" + parent.isFlipped;
         }
-        else if (kind == 1) {
+        else if (kind == (int)ModuleKind.l1) {
             if (!isFlipped)
                 Global.inst.LocalToGlobal(
                     transform,
@@ -685,11 +685,11 @@ public class Module : MonoBehaviour, IArticleable {
         // A mixed-size body uses a combined mesh picked by X size index, where 0..3 map to the
         // 360, 300, 240 and 180 variants, and by Y size. Any textured style is shown as "on" for
         // it.
-        if (isMultiSize && kind != 5) {
+        if (isMultiSize && kind != (int)ModuleKind.central) {
             if (texKind != TexKinds.off)
                 texKind = TexKinds.on;
             switch (kind) {
-            case 1:
+            case (int)ModuleKind.l1:
                 switch (GetSizeX()) {
                     case 0:
                         body.SetMesh(ModelKind.MixM1_360, GetSizeY());
@@ -705,7 +705,7 @@ public class Module : MonoBehaviour, IArticleable {
                         break;
                 }
                 break;
-            case 2:
+            case (int)ModuleKind.l2:
                 switch (GetSizeX()) {
                     case 0:
                         body.SetMesh(ModelKind.MixM2_360, GetSizeY());
@@ -721,7 +721,7 @@ public class Module : MonoBehaviour, IArticleable {
                         break;
                 }
                 break;
-            case 3:
+            case (int)ModuleKind.trs:
                 switch (GetSizeX()) {
                     case 0:
                         body.SetMesh(ModelKind.MixM3_360, GetSizeY());
@@ -737,7 +737,7 @@ public class Module : MonoBehaviour, IArticleable {
                         break;
                 }
                 break;
-            case 4:
+            case (int)ModuleKind.arch:
                 switch (GetSizeX()) {
                     case 0:
                         body.SetMesh(ModelKind.MixM4_360, GetSizeY());
@@ -761,57 +761,57 @@ public class Module : MonoBehaviour, IArticleable {
         else {
             if (isGhost) {
                 switch (kind) {
-                    case 1:
+                    case (int)ModuleKind.l1:
                         body.SetMesh(ModelKind.M1Ghost, GetSizeX());
                         break;
-                    case 2:
+                    case (int)ModuleKind.l2:
                         body.SetMesh(ModelKind.M2Ghost, GetSizeX());
                         break;
-                    case 3:
+                    case (int)ModuleKind.trs:
                         body.SetMesh(ModelKind.M3Ghost, GetSizeX());
                         break;
-                    case 4:
+                    case (int)ModuleKind.arch:
                         body.SetMesh(ModelKind.M4Ghost, GetSizeX());
                         break;
-                    case 5:
+                    case (int)ModuleKind.central:
                         body.SetMesh(ModelKind.M5Ghost, GetSizeX());
                         break;
                 }
             }
             else if (texKind == TexKinds.on || texKind == TexKinds.off) {
                 switch (kind) {
-                    case 1:
+                    case (int)ModuleKind.l1:
                         body.SetMesh(ModelKind.M1, GetSizeX());
                         break;
-                    case 2:
+                    case (int)ModuleKind.l2:
                         body.SetMesh(ModelKind.M2, GetSizeX());
                         break;
-                    case 3:
+                    case (int)ModuleKind.trs:
                         body.SetMesh(ModelKind.M3, GetSizeX());
                         break;
-                    case 4:
+                    case (int)ModuleKind.arch:
                         body.SetMesh(ModelKind.M4, GetSizeX());
                         break;
-                    case 5:
+                    case (int)ModuleKind.central:
                         body.SetMesh(ModelKind.M5, GetSizeX());
                         break;
                 }
             }
             else if (texKind == TexKinds.hole) {
                 switch (kind) {
-                    case 1:
+                    case (int)ModuleKind.l1:
                         body.SetMesh(ModelKind.M1H, GetSizeX());
                         break;
-                    case 2:
+                    case (int)ModuleKind.l2:
                         body.SetMesh(ModelKind.M2H, GetSizeX());
                         break;
-                    case 3:
+                    case (int)ModuleKind.trs:
                         body.SetMesh(ModelKind.M3H, GetSizeX());
                         break;
-                    case 4:
+                    case (int)ModuleKind.arch:
                         body.SetMesh(ModelKind.M4H, GetSizeX());
                         break;
-                    case 5:
+                    case (int)ModuleKind.central:
                         body.SetMesh(ModelKind.M5H, GetSizeX());
                         break;
                 }
@@ -819,38 +819,38 @@ public class Module : MonoBehaviour, IArticleable {
             else if (texKind == TexKinds.lens) {
                 if (isOut) {
                     switch (kind) {
-                        case 1:
+                        case (int)ModuleKind.l1:
                             body.SetMesh(ModelKind.M1L_out, GetSizeX());
                             break;
-                        case 2:
+                        case (int)ModuleKind.l2:
                             body.SetMesh(ModelKind.M2L_out, GetSizeX());
                             break;
-                        case 3:
+                        case (int)ModuleKind.trs:
                             body.SetMesh(ModelKind.M3L_out, GetSizeX());
                             break;
-                        case 4:
+                        case (int)ModuleKind.arch:
                             body.SetMesh(ModelKind.M4L_out, GetSizeX());
                             break;
-                        case 5:
+                        case (int)ModuleKind.central:
                             body.SetMesh(ModelKind.M5L_out, GetSizeX());
                             break;
                     }
                 }
                 else {
                     switch (kind) {
-                        case 1:
+                        case (int)ModuleKind.l1:
                             body.SetMesh(ModelKind.M1L_in, GetSizeX());
                             break;
-                        case 2:
+                        case (int)ModuleKind.l2:
                             body.SetMesh(ModelKind.M2L_in, GetSizeX());
                             break;
-                        case 3:
+                        case (int)ModuleKind.trs:
                             body.SetMesh(ModelKind.M3L_in, GetSizeX());
                             break;
-                        case 4:
+                        case (int)ModuleKind.arch:
                             body.SetMesh(ModelKind.M4L_in, GetSizeX());
                             break;
-                        case 5:
+                        case (int)ModuleKind.central:
                             body.SetMesh(ModelKind.M5L_in, GetSizeX());
                             break;
                     }
@@ -859,38 +859,38 @@ public class Module : MonoBehaviour, IArticleable {
             else if (texKind == TexKinds.fk) {
                 if (isOut) {
                     switch (kind) {
-                        case 1:
+                        case (int)ModuleKind.l1:
                             body.SetMesh(ModelKind.M1FK_out, GetSizeX());
                             break;
-                        case 2:
+                        case (int)ModuleKind.l2:
                             body.SetMesh(ModelKind.M2FK_out, GetSizeX());
                             break;
-                        case 3:
+                        case (int)ModuleKind.trs:
                             body.SetMesh(ModelKind.M3FK_out, GetSizeX());
                             break;
-                        case 4:
+                        case (int)ModuleKind.arch:
                             body.SetMesh(ModelKind.M4FK_out, GetSizeX());
                             break;
-                        case 5:
+                        case (int)ModuleKind.central:
                             body.SetMesh(ModelKind.M5FK_out, GetSizeX());
                             break;
                     }
                 }
                 else {
                     switch (kind) {
-                        case 1:
+                        case (int)ModuleKind.l1:
                             body.SetMesh(ModelKind.M1FK_in, GetSizeX());
                             break;
-                        case 2:
+                        case (int)ModuleKind.l2:
                             body.SetMesh(ModelKind.M2FK_in, GetSizeX());
                             break;
-                        case 3:
+                        case (int)ModuleKind.trs:
                             body.SetMesh(ModelKind.M3FK_in, GetSizeX());
                             break;
-                        case 4:
+                        case (int)ModuleKind.arch:
                             body.SetMesh(ModelKind.M4FK_in, GetSizeX());
                             break;
-                        case 5:
+                        case (int)ModuleKind.central:
                             body.SetMesh(ModelKind.M5FK_in, GetSizeX());
                             break;
                     }
@@ -899,38 +899,38 @@ public class Module : MonoBehaviour, IArticleable {
             else if (texKind == TexKinds.fkse) {
                 if (isOut) {
                     switch (kind) {
-                        case 1:
+                        case (int)ModuleKind.l1:
                             body.SetMesh(ModelKind.M1FKSE_out, GetSizeX());
                             break;
-                        case 2:
+                        case (int)ModuleKind.l2:
                             body.SetMesh(ModelKind.M2FKSE_out, GetSizeX());
                             break;
-                        case 3:
+                        case (int)ModuleKind.trs:
                             body.SetMesh(ModelKind.M3FKSE_out, GetSizeX());
                             break;
-                        case 4:
+                        case (int)ModuleKind.arch:
                             body.SetMesh(ModelKind.M4FKSE_out, GetSizeX());
                             break;
-                        case 5:
+                        case (int)ModuleKind.central:
                             body.SetMesh(ModelKind.M5FKSE_out, GetSizeX());
                             break;
                     }
                 }
                 else {
                     switch (kind) {
-                        case 1:
+                        case (int)ModuleKind.l1:
                             body.SetMesh(ModelKind.M1FKSE_in, GetSizeX());
                             break;
-                        case 2:
+                        case (int)ModuleKind.l2:
                             body.SetMesh(ModelKind.M2FKSE_in, GetSizeX());
                             break;
-                        case 3:
+                        case (int)ModuleKind.trs:
                             body.SetMesh(ModelKind.M3FKSE_in, GetSizeX());
                             break;
-                        case 4:
+                        case (int)ModuleKind.arch:
                             body.SetMesh(ModelKind.M4FKSE_in, GetSizeX());
                             break;
-                        case 5:
+                        case (int)ModuleKind.central:
                             body.SetMesh(ModelKind.M5FKSE_in, GetSizeX());
                             break;
                     }
@@ -938,23 +938,23 @@ public class Module : MonoBehaviour, IArticleable {
             }
 
             switch (kind) {
-                case 1:
+                case (int)ModuleKind.l1:
                     body.SetCollMesh(ModelsPool.inst
                           .GetMesh(ModelKind.M1, GetSizeX()));
                     break;
-                case 2:
+                case (int)ModuleKind.l2:
                     body.SetCollMesh(ModelsPool.inst
                           .GetMesh(ModelKind.M2, GetSizeX()));
                     break;
-                case 3:
+                case (int)ModuleKind.trs:
                     body.SetCollMesh(ModelsPool.inst
                           .GetMesh(ModelKind.M3, GetSizeX()));
                     break;
-                case 4:
+                case (int)ModuleKind.arch:
                     body.SetCollMesh(ModelsPool.inst
                           .GetMesh(ModelKind.M4, GetSizeX()));
                     break;
-                case 5:
+                case (int)ModuleKind.central:
                     body.SetCollMesh(ModelsPool.inst
                           .GetMesh(ModelKind.M5, GetSizeX()));
                     break;
@@ -1226,7 +1226,7 @@ public class Module : MonoBehaviour, IArticleable {
             // Kind 5 faces lean 22.5 degrees about their right axis, the tilt UpdateModels gives
             // their lower edge, so the same tilt is applied here before the facing directions are
             // compared.
-            if (module.kind == 5) {
+            if (module.kind == (int)ModuleKind.central) {
                 forward = Quaternion.AngleAxis(
                         22.5f, module.transform.right) * forward; 
                 Debug.DrawLine(
@@ -1235,7 +1235,7 @@ public class Module : MonoBehaviour, IArticleable {
                         Color.blue, 10f);
             }
             Vector3 lForward = lModule.body.transform.forward;
-            if (lModule.kind == 5) {
+            if (lModule.kind == (int)ModuleKind.central) {
                 lForward = Quaternion.AngleAxis(
                         22.5f, lModule.transform.right) * lForward; 
                 Debug.DrawLine(

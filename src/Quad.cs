@@ -407,7 +407,7 @@ public class Quad : MonoBehaviour
 
         // Kinds 3 and 4 lean out of the panel plane, so the top point is pushed along forward.
         // Which way it goes depends on isFlipped.
-        if (modKind == 3 || modKind == 4)
+        if (modKind == (int)ModuleKind.trs || modKind == (int)ModuleKind.arch)
             pos3 += forward * 0.19412f * Global.inst.GetScale(moduleLength) * (isFlipped ? 1 : -1);
 
         if (CheckCollision(pos1, pos2)) return true;
@@ -453,7 +453,7 @@ public class Quad : MonoBehaviour
 
         var conCenterPos = pos + up * 0.5f * Global.inst.scale;
 
-        if (modKind == 3 || modKind == 4)
+        if (modKind == (int)ModuleKind.trs || modKind == (int)ModuleKind.arch)
             conCenterPos += forward * 0.19412f * Global.inst.scale * (isFlipped ? 1 : -1);
 
         var conCenter = ModelsPool.inst.FindModel(ModelKind.Connector, conCenterPos);
@@ -486,7 +486,7 @@ public class Quad : MonoBehaviour
         {
             Module module = mod.GetComponent<Module>();
 
-            if (module.Kind == 5)
+            if (module.Kind == (int)ModuleKind.central)
                 return false;
         }
 
@@ -593,7 +593,7 @@ public class Quad : MonoBehaviour
             // root also matches at its two offset points.
             if (Vector3.Distance(GetModulePos(i), Select.inst.buildRoot.transform.position) < 0.01f)
                 rootInd = i;
-            if (Select.inst.buildRoot.Kind == 5)
+            if (Select.inst.buildRoot.Kind == (int)ModuleKind.central)
             {
                 var pos = Select.inst.buildRoot.transform.TransformPoint(new Vector3(0.25f, 0.3535532f, 0.25f) * Global.inst.scale);
                 if (Vector3.Distance(GetModulePos(i), pos) < 0.01f)
@@ -729,7 +729,7 @@ public class Quad : MonoBehaviour
                 foreach (var mod in conLeft.owners)
                 {
                     Module module = mod.GetComponent<Module>();
-                    if (module.Kind == 5)
+                    if (module.Kind == (int)ModuleKind.central)
                     {
                         m5Invalid = true;
                         break;
@@ -738,7 +738,7 @@ public class Quad : MonoBehaviour
                 foreach (var mod in conRight.owners)
                 {
                     Module module = mod.GetComponent<Module>();
-                    if (module.Kind == 5)
+                    if (module.Kind == (int)ModuleKind.central)
                     {
                         m5Invalid = true;
                         break;
@@ -761,7 +761,7 @@ public class Quad : MonoBehaviour
                         module.transform.rotation = rot;
 
                         // Has no owning quad (null, index -1) and is always created as a ghost.
-                        module.Init(null, -1, 5, target.Size, target.Size, false, true);
+                        module.Init(null, -1, (int)ModuleKind.central, target.Size, target.Size, false, true);
 
                         if (con1 != null)
                         {
@@ -938,7 +938,7 @@ public class Quad : MonoBehaviour
     {
         int modKind = kind;
         if (isTurn[ind])
-            modKind = kind == 1 ? 2 : 4;
+            modKind = kind == 1 ? (int)ModuleKind.l2 : (int)ModuleKind.arch;
 
         return modKind;
     }
@@ -1143,7 +1143,7 @@ public class Quad : MonoBehaviour
         // most one edge link, or else one corner link, per module.
         foreach (var m5 in Global.inst.modules)
         {
-            if (m5.Kind != 5)
+            if (m5.Kind != (int)ModuleKind.central)
                 continue;
 
             bool found = false;

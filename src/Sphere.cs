@@ -328,7 +328,7 @@ public class Sphere : MonoBehaviour {
   private Module CreateCorner(int ind) {
     GameObject t = Instantiate(Global.inst.modulePrefab);
     Module corner = t.GetComponent<Module>();
-    corner.Init(null, 0, 5, -1, -1, false, false);
+    corner.Init(null, 0, (int)ModuleKind.central, -1, -1, false, false);
     corner.transform.parent = transform;
     Vector3 dir = GetCornerDir(ind);
     Vector3 cornerDir = dir;

@@ -150,8 +150,8 @@ public class Connector : Model
 		bool isOkAxes0 = axes[0].R == 0 || axes[0].T == 0;
 		bool isOkAxes1 = axes[1].R == 0 || axes[1].T == 0;
 
-		bool done1 = false;
-		bool done2 = false;
+		bool ownerOnLine02 = false;
+		bool ownerOnLine13 = false;
 
 		for (int i = 0; i < 4; i++)
 		{
@@ -172,12 +172,12 @@ public class Connector : Model
 					{
 						if (i == 0 || i == 2)
 						{
-							done1 = true;
+							ownerOnLine02 = true;
 							break;
 						}
 						else
 						{
-							done2 = true;
+							ownerOnLine13 = true;
 							break;
 						}
 					}
@@ -185,8 +185,8 @@ public class Connector : Model
 			}
 		}
 
-		isOkAxes0 = isOkAxes0 && done1;
-		isOkAxes1 = isOkAxes1 && done2;
+		isOkAxes0 = isOkAxes0 && ownerOnLine02;
+		isOkAxes1 = isOkAxes1 && ownerOnLine13;
 
 		// Return codes: 2 means only the 0/2 line can switch, 3 only the 1/3 line, 0 both, -1
 		// neither; with a first connector, 1 means the two share an owner.
@@ -201,14 +201,14 @@ public class Connector : Model
 	}
 
 	// switches, if first null, then switch to first side
-	public void Switch(Connector second)
+	public void Switch(Connector first)
 	{
-		bool done1 = false;
-		bool done2 = false;
+		bool switchLine02 = false;
+		bool switchLine13 = false;
 
-		if (second != null)
+		if (first != null)
 		{
-			var dir = second.transform.position - transform.position;
+			var dir = first.transform.position - transform.position;
 			dir.Normalize();
 
 			// When a partner connector is given, the line pointing toward it picks which side is
@@ -217,19 +217,19 @@ public class Connector : Model
 				if (axes[i] != null && SameLine(axes[i].axis, dir))
 				{
 					if (i == 0 || i == 2)
-						done1 = true;
+						switchLine02 = true;
 					else
-						done2 = true;
+						switchLine13 = true;
 					break;
 				}
 		}
 		else
 		{
-			var oneSide = CanSwitch(null);
-			if (oneSide == 2 || oneSide == 0)
-				done1 = true;
-			else if (oneSide == 3)
-				done2 = true;
+			var switchCode = CanSwitch(null);
+			if (switchCode == 2 || switchCode == 0)
+				switchLine02 = true;
+			else if (switchCode == 3)
+				switchLine13 = true;
 		}
 
 		for (int i = 0; i < 4; i++)
@@ -237,7 +237,7 @@ public class Connector : Model
 			var ca = axes[i];
 			if (ca == null)
 				continue;
-			if (done1 && (i == 0 || i == 2) || done2 && (i == 1 || i == 3))
+			if (switchLine02 && (i == 0 || i == 2) || switchLine13 && (i == 1 || i == 3))
 			{
 				foreach (var owner in owners)
 				{
@@ -346,8 +346,8 @@ public class Connector : Model
 			}
 			ModelKind nextKind = (isTexMode ? (isCenter ? ModelKind.CC_Lens : ModelKind.CTRS_Lens) : (isCenter ? ModelKind.CC : ModelKind.CTRS));
 
-			// A cap of the wrong kind is released first; RequestModel then always requests a fresh
-			// one, so the current cap is replaced on every call.
+			// A cap of the wrong kind is released first; RequestModel then hands back the cap
+			// already at this spot, turned to rot, or makes a new one.
 			if (capModel != null && capModel.kind != nextKind)
 			{
 				capModel.RemoveOwner(gameObject);
@@ -1081,20 +1081,20 @@ public class Connector : Model
 					continue;
 				if (axes[i].S == -1)
 					continue;
-				// i1 and i2 are the neighbours of i around the ring 0..3; for i = 0 they are 1 and
-				// 3, for i = 3 they are 0 and 2.
-				int i1 = i + 1;
-				if (i1 > 3)
-					i1 -= 4;
-				int i2 = i - 1;
-				if (i2 < 0)
-					i2 += 4;
+				// next and prev are the neighbours of i around the ring 0..3; for i = 0 they are 1
+				// and 3, for i = 3 they are 0 and 2.
+				int next = i + 1;
+				if (next > 3)
+					next -= 4;
+				int prev = i - 1;
+				if (prev < 0)
+					prev += 4;
 				    
 				// An axis next to a fixed T axis cannot stay a switch candidate, so its S flag is
 				// cleared to -1.
-				if (axes[i1] != null && axes[i1].T == 1)
+				if (axes[next] != null && axes[next].T == 1)
 					axes[i].S = -1;
-				if (axes[i2] != null && axes[i2].T == 1)
+				if (axes[prev] != null && axes[prev].T == 1)
 					axes[i].S = -1;
 			}
 
@@ -1136,17 +1136,17 @@ public class Connector : Model
 							}
 							else
 							{
-								// ind2 is the opposite axis on the same line; for i = 3 it is 1.
-								int ind2 = i + 2;
-								if (ind2 > 3)
-									ind2 -= 4;
+								// The opposite axis on the same line; for i = 3 it is 1.
+								int opposite = i + 2;
+								if (opposite > 3)
+									opposite -= 4;
 								if (module.IsTurn)
 								{
 									axes[i].R = 2;
-									if (axes[ind2] != null)
+									if (axes[opposite] != null)
 									{
-										if (axes[ind2].R == 0 || axes[ind2].S == 0)
-											axes[ind2].R = 2;
+										if (axes[opposite].R == 0 || axes[opposite].S == 0)
+											axes[opposite].R = 2;
 									}
 									if (conKind == ModelKind.T)
 										conKind = ModelKind.R;
@@ -1156,7 +1156,7 @@ public class Connector : Model
 									// A module that is not turned is still forced to turned when
 									// this axis or its opposite was already marked R = 2 by
 									// another owner.
-									if (axes[i].R == 2 || axes[ind2] != null && axes[ind2].R == 2)
+									if (axes[i].R == 2 || axes[opposite] != null && axes[opposite].R == 2)
 									{
 										module.IsTurn = true;
 									}
@@ -1188,7 +1188,7 @@ public class Connector : Model
 		}
 
 		// The last owner is read before any checks, so owners must not be empty here.
-		var module1 = owners[owners.Count - 1].GetComponent<Module>();
+		var lastOwnerModule = owners[owners.Count - 1].GetComponent<Module>();
 
 		if (conModel != null && conModel.kind != conKind)
 		{
@@ -1211,7 +1211,7 @@ public class Connector : Model
 		// by conKind.
 		UpdateRot();
 
-		bool isS1 = isCenter && (module1.Kind == (int)ModuleKind.l1 || module1.Kind == (int)ModuleKind.l2);
+		bool isS1 = isCenter && (lastOwnerModule.Kind == (int)ModuleKind.l1 || lastOwnerModule.Kind == (int)ModuleKind.l2);
 		if (isS1)
 		{
 			if (statel1 == null)
@@ -1331,11 +1331,11 @@ public class Connector : Model
 		hl.ReinitMaterials();
 	}
 
-	void SetLocalRot(Transform transform, Vector3 euler)
+	void SetLocalRot(Transform parent, Vector3 euler)
 	{
 		Vector3 pos;
 		Quaternion rot;
-		Global.inst.LocalToGlobal(transform, Vector3.zero, euler, out pos, out rot, 0);
+		Global.inst.LocalToGlobal(parent, Vector3.zero, euler, out pos, out rot, 0);
 		SetRotation(rot);
 	}
 
@@ -1349,21 +1349,20 @@ public class Connector : Model
 		// the first owner when none is central, so UpdateModels can assign parentModule again.
 		if (parentModule == null || !parentModule.gameObject.activeInHierarchy || !owners.Contains(parentModule.gameObject))
 		{
-			Module currCentral = null;
+			Module refreshModule = null;
 			foreach (var owner in owners)
 			{
 				var module = owner.GetComponent<Module>();
 				if (module.Kind == (int)ModuleKind.central)
 				{
-					currCentral = module;
+					refreshModule = module;
 					break;
 				}
 			}
-			if (currCentral == null)
-				currCentral = owners[0].GetComponent<Module>();
+			if (refreshModule == null)
+				refreshModule = owners[0].GetComponent<Module>();
 			
-			// update curr central
-			currCentral.UpdateModels();
+			refreshModule.UpdateModels();
 		}
 
 		if (parentModule == null)
@@ -1531,23 +1530,23 @@ public class Connector : Model
 				}
 			}
 
-			Vector3 q1 = -Vector3.Cross(a1.axis, a2.axis);
+			Vector3 facing = -Vector3.Cross(a1.axis, a2.axis);
 
-			Quaternion rot = Quaternion.LookRotation(q1, a1.axis);
+			Quaternion rot = Quaternion.LookRotation(facing, a1.axis);
 			bool isSwapped = false;
 			if (switchOne != null)
 			{
 				// The joint faces away from the switching axis, or with no switching axis away
-				// from the first quad's forward, so the swapped rotation uses -q1 with a2 as up.
-				if (SameSide(q1, switchOne.axis))
+				// from the first quad's forward, so the swapped rotation uses -facing with a2 as up.
+				if (SameSide(facing, switchOne.axis))
 				{
-					rot = Quaternion.LookRotation(-q1, a2.axis);
+					rot = Quaternion.LookRotation(-facing, a2.axis);
 					isSwapped = true;
 				}
 			}
-			else if (SameSide(q1, quad.transform.forward))
+			else if (SameSide(facing, quad.transform.forward))
 			{
-				rot = Quaternion.LookRotation(-q1, a2.axis);
+				rot = Quaternion.LookRotation(-facing, a2.axis);
 				isSwapped = true;
 			}
 
@@ -1579,47 +1578,47 @@ public class Connector : Model
 		ConAxis axisRightOut = null;
 		ConAxis axisLeft = null;
 		ConAxis axisLeftOut = null;
-		ConAxis axisUp = null;
-		ConAxis axisUpOut = null;
-		ConAxis axisDown = null;
-		ConAxis axisDownOut = null;
+		ConAxis axisRightUp = null;
+		ConAxis axisRightUpOut = null;
+		ConAxis axisLeftUp = null;
+		ConAxis axisLeftUpOut = null;
 		bool isLeftChanged = false;
 		bool isRightChanged = false;
 
 		for (int i = 0; i < 4; i++)
 		{
-			int i2 = i + 2;
-			if (i2 > 3)
-				i2 -= 4;
+			int opposite = i + 2;
+			if (opposite > 3)
+				opposite -= 4;
 			// Finds on each connector the axis along the module edge and its opposite; right uses
 			// -right and left uses +right because they face each other.
 			if (conr.axes [i] != null && Aligned(conr.axes [i].axis, -module.transform.right))
 			{
 				axisRight = conr.axes [i];
-				axisRightOut = conr.axes [i2];
+				axisRightOut = conr.axes [opposite];
 			}
 			if (conr.axes [i] != null && Aligned(conr.axes [i].axis, module.transform.up))
 			{
-				axisUp = conr.axes [i];
-				axisUpOut = conr.axes [i2];
+				axisRightUp = conr.axes [i];
+				axisRightUpOut = conr.axes [opposite];
 			}
 			if (conl.axes [i] != null && Aligned(conl.axes [i].axis, module.transform.right))
 			{
 				axisLeft = conl.axes [i];
-				axisLeftOut = conl.axes [i2];
+				axisLeftOut = conl.axes [opposite];
 			}
 			if (conl.axes [i] != null && Aligned(conl.axes [i].axis, module.transform.up))
 			{
-				axisDown = conl.axes [i];
-				axisDownOut = conl.axes [i2];
+				axisLeftUp = conl.axes [i];
+				axisLeftUpOut = conl.axes [opposite];
 			}
 		}
 
 		bool isOut = false;
-		isOut = isOut || (axisUpOut != null && axisUpOut.T == 1);
-		isOut = isOut || (axisDownOut != null && axisDownOut.T == 1);
+		isOut = isOut || (axisRightUpOut != null && axisRightUpOut.T == 1);
+		isOut = isOut || (axisLeftUpOut != null && axisLeftUpOut.T == 1);
 
-		// When an up or down opposite axis is fixed, the S value written is -1, otherwise 0.
+		// When the opposite of either up axis is fixed, the S value written is -1, otherwise 0.
 		int outVal = isOut ? -1 : 0;
 
 		if (axisRight == null || axisLeft == null)
@@ -1841,50 +1840,50 @@ public class Connector : Model
 			}
 		}
 
-		// On l1 and l2 modules any rotation along the edge fixes all up and down axes as T.
+		// On l1 and l2 modules any rotation along the edge fixes both up axes and their opposites as T.
 		if (module.Kind == (int)ModuleKind.l1 || module.Kind == (int)ModuleKind.l2)
 		{
 			if  (axisRight.R == 1 || axisLeft.R == 1 || (axisLeftOut != null && axisLeftOut.R == 1)
 				|| (axisRightOut != null && axisRightOut.R == 1))
 			{
-				if (axisUp != null && axisUp.T != 1)
+				if (axisRightUp != null && axisRightUp.T != 1)
 				{
-					if (axisUp.R == 1 || axisUp.S == 1)
+					if (axisRightUp.R == 1 || axisRightUp.S == 1)
 					{
 						Debug.Log ("Sync conflict UP T-R on " + module.name);
 						return false;
 					}
-					axisUp.SetTRS (1, -1, -1);
+					axisRightUp.SetTRS (1, -1, -1);
 					isRightChanged = true;
 				}
-				if (axisUpOut != null && axisUpOut.T != 1)
+				if (axisRightUpOut != null && axisRightUpOut.T != 1)
 				{
-					if (axisUpOut.R == 1 || axisUpOut.S == 1)
+					if (axisRightUpOut.R == 1 || axisRightUpOut.S == 1)
 					{
 						Debug.Log ("Sync conflict Down T-R on " + module.name);
 						return false;
 					}
-					axisUpOut.SetTRS (1, -1, -1);
+					axisRightUpOut.SetTRS (1, -1, -1);
 					isRightChanged = true;
 				}
-				if (axisDown != null && axisDown.T != 1)
+				if (axisLeftUp != null && axisLeftUp.T != 1)
 				{
-					if (axisDown.R == 1 || axisDown.S == 1)
+					if (axisLeftUp.R == 1 || axisLeftUp.S == 1)
 					{
 						Debug.Log ("Sync conflict UP T-R on " + module.name);
 						return false;
 					}
-					axisDown.SetTRS (1, -1, -1);
+					axisLeftUp.SetTRS (1, -1, -1);
 					isLeftChanged = true;
 				}
-				if (axisDownOut != null && axisDownOut.T != 1)
+				if (axisLeftUpOut != null && axisLeftUpOut.T != 1)
 				{
-					if (axisDownOut.R == 1 || axisDownOut.S == 1)
+					if (axisLeftUpOut.R == 1 || axisLeftUpOut.S == 1)
 					{
 						Debug.Log ("Sync conflict Down T-R on " + module.name);
 						return false;
 					}
-					axisDownOut.SetTRS (1, -1, -1);
+					axisLeftUpOut.SetTRS (1, -1, -1);
 					isLeftChanged = true;
 				}
 			}
@@ -1918,12 +1917,12 @@ public class Connector : Model
 			if (module.Kind == (int)ModuleKind.central)
 				continue;
 
-			bool isChanged1;
+			bool moduleChanged;
 			// One conflicting module aborts the whole pass and returns false; connectors synced
 			// before it keep their changed values.
-			if (!SyncModuleConnectors(module,  out isChanged1, false))
+			if (!SyncModuleConnectors(module,  out moduleChanged, false))
 				return false;
-			if (isChanged1)
+			if (moduleChanged)
 				isChanged = true;
 		}
 

@@ -73,7 +73,7 @@ public class StepData
 public class ModelData
 {
 	// quad model
-	public bool isSphere; // uses quadModel if not
+	public bool isSphere; // uses quadData and moduleData if not
 	public bool isMultiSize; // enough to store this on modelData level, sphere does not have local multisize setting
 	public int size; // enough to store this on modelData level
 
@@ -265,8 +265,7 @@ public class Save : MonoBehaviour
 
 		if (data.isSphere)
 		{
-			GameObject spheregObj = new GameObject();
-			Sphere sphere = spheregObj.AddComponent<Sphere>();
+			Sphere sphere = new GameObject().AddComponent<Sphere>();
 			sphere.transform.position = data.pos.V3;
 			System.Array.Copy(data.axesClosed, sphere.axesClosed, 6);
 			sphere.oddShiftX = data.oddShiftX;
@@ -274,7 +273,7 @@ public class Save : MonoBehaviour
 			sphere.oddShiftZ = data.oddShiftZ;
 			sphere.SetShowHandles(data.showHandles);
 
-			sphere.Clear(); // set size 0
+			sphere.Clear(); // drops the quads and corners built for the default size
 			sphere.SetSize(data.sphereSize.V3);
 
 			ApplyAllModuleData(data);
@@ -365,7 +364,7 @@ public class Save : MonoBehaviour
 		module.UpdateBody();
 	}
 
-	// new hierarchy order is determined by Global.ModuleHierarchy method, so modules would be swapped within quad with turn
+	// new hierarchy order is determined by the order of Global.inst.modules, so modules would be swapped within quad with turn
 	// due to turn on save/load and cause trouble, edge modules of turned quads have their modules applied in incorrect order
 	// this method fixes the problem to a degree
 	public void ApplyAllModuleData(ModelData data)

@@ -25,8 +25,8 @@ public class Sphere : MonoBehaviour {
     axesClosed = new bool[6];
     for(int i = 0; i < axesClosed.Length; i++)
       axesClosed[i] = true;
-    // Every side starts closed except id 3.
-    axesClosed[3] = false;
+    // Every side starts closed except the bottom.
+    axesClosed[(int)AxisID.my] = false;
     corners = new List<Module>();
     Init(Vector3.one);
   }
@@ -90,16 +90,15 @@ public class Sphere : MonoBehaviour {
 
     foreach(var handle in handles) {
       //set max handle size, when it exceedr 1000
-      int maxv = 0;
+      int crossSectionTiles = 0;
       if(Mathf.Abs(handle.axis.x) > 0.99f) {
-        maxv = ExpandedIntSizeByAxis(Vector3.up) * ExpandedIntSizeByAxis(Vector3.forward);
+        crossSectionTiles = ExpandedIntSizeByAxis(Vector3.up) * ExpandedIntSizeByAxis(Vector3.forward);
       } else if(Mathf.Abs(handle.axis.y) > 0.99f) {
-        maxv = ExpandedIntSizeByAxis(Vector3.right) * ExpandedIntSizeByAxis(Vector3.forward);
+        crossSectionTiles = ExpandedIntSizeByAxis(Vector3.right) * ExpandedIntSizeByAxis(Vector3.forward);
       } else if(Mathf.Abs(handle.axis.z) > 0.99f) {
-        maxv = ExpandedIntSizeByAxis(Vector3.up) * ExpandedIntSizeByAxis(Vector3.right);
+        crossSectionTiles = ExpandedIntSizeByAxis(Vector3.up) * ExpandedIntSizeByAxis(Vector3.right);
       }
-      int t = Mathf.Clamp(1000 / maxv, 1, 50);
-      handle.maxVal = t;
+      handle.maxVal = Mathf.Clamp(1000 / crossSectionTiles, 1, 50);
     }
   }
 
@@ -155,10 +154,9 @@ public class Sphere : MonoBehaviour {
                   axis * edgeOffset;
     // The face strip looks inward, and up fixes its roll; its local right sets the width.
     Quaternion rot = Quaternion.LookRotation(-axis, up);
-    Vector3 t = rot * Vector3.right;
-    float d0 = SizeByAxis(t);
-    float d1 = SizeByAxis(up);
-    strip.Init(pos, rot, d0, d1, false);
+    float width = SizeByAxis(rot * Vector3.right);
+    float length = SizeByAxis(up);
+    strip.Init(pos, rot, width, length, false);
     strips.Add(strip);
   }
 
@@ -170,10 +168,9 @@ public class Sphere : MonoBehaviour {
                   Vector3.Scale(size, axis1 + axis2) * 0.5f +
                   (axis1 + axis2) * edgeOffset * 0.5f;
     Quaternion rot = Quaternion.LookRotation(-axis1 - axis2, up);
-    Vector3 t = rot * Vector3.right;
-    float d0 = 1;
-    float d1 = SizeByAxis(up);
-    strip.Init(pos, rot, d0, d1, false);
+    float width = 1;
+    float length = SizeByAxis(up);
+    strip.Init(pos, rot, width, length, false);
     strips.Add(strip);
   }
 
@@ -217,9 +214,9 @@ public class Sphere : MonoBehaviour {
       Vector3 axis3 = strip.transform.right;
       Vector3 pos = transform.position;
 
-      float d0;
+      float width;
       if(Global.IsAxisAligned(axis3)) {
-        d0 = SizeByAxis(axis3);
+        width = SizeByAxis(axis3);
         pos += Vector3.Scale(size, axis1) * 0.5f * Global.inst.scale + axis1 * edgeOffset;
         bool isClosed = axesClosed[(int)Global.AxisToId(axis1)];
         // Open faces are hidden and their quads dropped.
@@ -230,7 +227,7 @@ public class Sphere : MonoBehaviour {
         // Scales the normalized diagonal back to unit components, e.g. (0.707,0.707,0) to (1,1,0),
         // so each nonzero component can be looked up as a side.
         axis1 *= sqrt2;
-        d0 = 1;
+        width = 1;
         pos += Vector3.Scale(size, axis1) * 0.5f * Global.inst.scale + axis1 * edgeOffset * 0.5f;
         Vector3 t0, t1;
         // The two nonzero components are the adjoining faces, and the edge shows only when both
@@ -253,7 +250,7 @@ public class Sphere : MonoBehaviour {
           strip.ClearQuads();
       }
 
-      float d1 = SizeByAxis(axis2);
+      float length = SizeByAxis(axis2);
 
       // Both flags are reset, then toggled once per shifted axis lying in the strip plane, so two
       // such axes cancel out.
@@ -295,7 +292,7 @@ public class Sphere : MonoBehaviour {
           strip.isTurn[2] = axesClosed[(int)Global.AxisToId(-axis2)];
         }
 
-        strip.SetSize(d0, d1);
+        strip.SetSize(width, length);
       }
     }
   }
@@ -326,8 +323,7 @@ public class Sphere : MonoBehaviour {
 
   //create single corner
   private Module CreateCorner(int ind) {
-    GameObject t = Instantiate(Global.inst.modulePrefab);
-    Module corner = t.GetComponent<Module>();
+    Module corner = Instantiate(Global.inst.modulePrefab).GetComponent<Module>();
     corner.Init(null, 0, (int)ModuleKind.central, -1, -1, false, false);
     corner.transform.parent = transform;
     Vector3 dir = GetCornerDir(ind);
@@ -396,7 +392,7 @@ public class Sphere : MonoBehaviour {
     Global.inst.OnStructureChanged();
   }
 
-  //don't create strips while DragMode
+  // In drag mode the strips show one scaled model instead of their quads, and the corners go.
   public void SetDragMode(bool value) {
     isDragMode = value;
     if(isDragMode) {
@@ -429,24 +425,24 @@ public class Sphere : MonoBehaviour {
 
     Vector3 oldSize = size;
     Vector3 axis = handle.axis;
-    float m = 1;
-    // A negative-side handle moves the opposite face, so m flips the position shift. The axis is
+    float flip = 1;
+    // A negative-side handle moves the opposite face, so flip turns the position shift. The axis is
     // made positive so the Scale below picks out the component.
     if(axis.x < 0 || axis.y < 0 || axis.z < 0) {
-      m = -m;
+      flip = -flip;
       axis = -axis;
     }
-    bool oddIsEven = IntSizeByAxis(axis) % 2 == 0;
+    bool wasSizeEven = IntSizeByAxis(axis) % 2 == 0;
     //set new size
     size = size - Vector3.Scale(size, axis) + axis * Mathf.Floor(handle.Val);
     Vector3 deltaSize = size - oldSize;
     // Moves the center half the size change toward the dragged side, so the far face stays put.
     // E.g. growing x by 2 from the -x handle shifts the center by -1 * scale.
-    transform.position += deltaSize * 0.5f * m * Global.inst.scale;
-    bool newOddIsEven = IntSizeByAxis(axis) % 2 == 0;
+    transform.position += deltaSize * 0.5f * flip * Global.inst.scale;
+    bool isSizeEven = IntSizeByAxis(axis) % 2 == 0;
     // Only negative-side drags toggle the shift flag, and only when the rounded size changes
     // parity, e.g. 3 to 4.
-    if(m < 0 && oddIsEven != newOddIsEven) {
+    if(flip < 0 && wasSizeEven != isSizeEven) {
       if(Global.AxisToId(axis) == AxisID.x) {
         oddShiftX = !oddShiftX;
       } else if(Global.AxisToId(axis) == AxisID.y) {

@@ -6,7 +6,7 @@ using UnityEngine;
 public class Strip : MonoBehaviour
 {
 	public Vector3 size { get; private set; }
-	private Strip[] connections;    // 0 top, 1 right, 2 down, 3 left
+	private Strip[] connections;    // by AxisID: 0 right, 1 left, 2 up, 3 down
 	private int[] connectorKind;        // 0 forward, 1 backward, -1 not connected
 	public bool[] isTurn;
 	public bool oddShift;
@@ -241,9 +241,7 @@ public class Strip : MonoBehaviour
 
 	public void SetSize(float sx, float sy)
 	{
-		Vector3 newSize = new Vector3(sx, sy, 1);
-
-		size = newSize;
+		size = new Vector3(sx, sy, 1);
 
 		UpdateModel();
 		UpdateDragHandles();
@@ -391,12 +389,12 @@ public class Strip : MonoBehaviour
 			axis = -axis;
 		}
 
-		int oldASize = IntSizeByAxis(axis);
+		int oldAxisSize = IntSizeByAxis(axis);
 
 		// Floor keeps the size a whole number of tiles until the handle fully passes the next
 		// unit.
-		int newAVal = Mathf.FloorToInt(handle.Val);
-		int deltaSize = newAVal - oldASize;
+		int newAxisSize = Mathf.FloorToInt(handle.Val);
+		int deltaSize = newAxisSize - oldAxisSize;
 
 		Vector3 newSize = size - Vector3.Scale(size, axis) + (axis * Mathf.Floor(handle.Val));
 		Vector3 deltaVector = newSize - oldSize;
@@ -404,7 +402,7 @@ public class Strip : MonoBehaviour
 		// The pattern shifts only when the negative side gains or loses an odd number of tiles.
 		if (flip < 0 && deltaSize % 2 != 0)
 		{
-			if (Mathf.RoundToInt(newAVal) % 2 == 0)
+			if (Mathf.RoundToInt(newAxisSize) % 2 == 0)
 			{
 				oddShift = !oddShift;
 
@@ -456,8 +454,7 @@ public class Strip : MonoBehaviour
 
 		float x = 0, y = 0;
 
-		float ghostPref = 0;
-		float ghostOpos = 0;
+		float otherSideSize = 0;
 
 		// A handle lying further out along local y than x sits on a top or bottom edge, so the
 		// ghost takes this strip's width and grows in y; otherwise it takes the height and grows
@@ -465,15 +462,13 @@ public class Strip : MonoBehaviour
 		if (Mathf.Abs(handle.transform.localPosition.y) > Mathf.Abs(handle.transform.localPosition.x))
 		{
 			x = size.x;
-			ghostPref = x;
-			ghostOpos = size.y;
+			otherSideSize = size.y;
 			rotDragX = false;
 		}
 		else
 		{
 			y = size.y;
-			ghostPref = y;
-			ghostOpos = size.x;
+			otherSideSize = size.x;
 			rotDragX = true;
 		}
 
@@ -492,9 +487,9 @@ public class Strip : MonoBehaviour
 			ghostStrip.oddShift = oddShift;
 			ghostStrip.yOddShift = !yOddShift;
 		}
-		else if (Mathf.RoundToInt(ghostOpos) % 2 == 0)
+		else if (Mathf.RoundToInt(otherSideSize) % 2 == 0)
 		{
-			Debug.Log("Rule - add shift due %2 other side, other side is " + ghostOpos);
+			Debug.Log("Rule - add shift due %2 other side, other side is " + otherSideSize);
 			ghostStrip.oddShift = !oddShift;
 
 			if (Mathf.Abs(handle.transform.localPosition.y) > Mathf.Abs(handle.transform.localPosition.x))

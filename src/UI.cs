@@ -388,8 +388,7 @@ public class UI : MonoBehaviour
     if(Select.inst.selected.Count > 0) {
         kind = Select.inst.selected[0].style.texKind;
         foreach(Module m in Select.inst.selected) {
-            TexKinds thisStyle = m.style.texKind;
-            if(thisStyle != kind) {
+            if(m.style.texKind != kind) {
                 kind = TexKinds.parent;
                 break;
             }
@@ -468,9 +467,8 @@ public class UI : MonoBehaviour
   }
   void UpdateTextColor(Text text, float animDuration) {
     // Text alpha follows the default button colour alpha so labels match the buttons.
-    Color colorButton = btnColorDefault;
     Color colorText = (Global.inst.IsDraftMode) ? Color.black : Color.white;
-    colorText.a = colorButton.a;
+    colorText.a = btnColorDefault.a;
     DOTween.To(()=> text.color, x=> text.color = x, colorText, animDuration).SetEase(Ease.OutCubic);
     if(text.GetComponent<Outline>()) {
         Color colorOutline = Global.inst.IsDraftMode ? new Color(1, 1, 1, 0.5f) : Color.black;
@@ -705,11 +703,10 @@ public class UI : MonoBehaviour
 
         if(!a.IsArticleVisible()) continue;
 
-        Vector3 wPoint = a.GetArticlePos();
-        // IMGUI counts y from the top, so screen y is flipped as Screen.height - vp.y. Points with
-        // z below 0 are behind the camera.
-        Vector3 vp = Camera.main.WorldToScreenPoint(wPoint);
-        if(vp.z < 0) continue;
+        // IMGUI counts y from the top, so screen y is flipped as Screen.height - screenPoint.y.
+        // Points with z below 0 are behind the camera.
+        Vector3 screenPoint = Camera.main.WorldToScreenPoint(a.GetArticlePos());
+        if(screenPoint.z < 0) continue;
         float changeTimeElapsed = Time.time - a.GetVisChangeTime();
 
         float offset = 5;
@@ -727,7 +724,7 @@ public class UI : MonoBehaviour
             
             // A 20x20 icon centred on the point. The label is then drawn in the background colour
             // so it stands out against the icon.
-            GUI.DrawTexture(new Rect(vp.x-10, Screen.height - vp.y-10, 20, 20), ConArticleTexture, ScaleMode.StretchToFill, true, 1f, imageColor, 0.0f, 0.0f);
+            GUI.DrawTexture(new Rect(screenPoint.x-10, Screen.height - screenPoint.y-10, 20, 20), ConArticleTexture, ScaleMode.StretchToFill, true, 1f, imageColor, 0.0f, 0.0f);
             GUI.contentColor = uiBGColor;
         } else if(a.GetArticleKind() == ArticleKinds.capsule) {
             GUI.contentColor = uiFGColor;
@@ -737,7 +734,7 @@ public class UI : MonoBehaviour
                 imageColor.a = changeTimeElapsed / 0.25f;
             }
             // The capsule is 30x20, so the label moves 10 px left instead of 5.
-            GUI.DrawTexture(new Rect(vp.x-15, Screen.height - vp.y-10, 30, 20), CapsuleArticleTexture, ScaleMode.StretchToFill, true, 1f, imageColor, 0.0f, 0.0f);
+            GUI.DrawTexture(new Rect(screenPoint.x-15, Screen.height - screenPoint.y-10, 30, 20), CapsuleArticleTexture, ScaleMode.StretchToFill, true, 1f, imageColor, 0.0f, 0.0f);
             offset = 10;
             GUI.contentColor = uiBGColor;
         } else if(a.GetArticleKind() == ArticleKinds.module) {
@@ -750,7 +747,7 @@ public class UI : MonoBehaviour
             GUI.contentColor = new Color(GUI.contentColor.r, GUI.contentColor.g, GUI.contentColor.b, changeTimeElapsed / 0.25f);
         }
 
-        GUI.Label(new Rect(vp.x-offset, Screen.height - vp.y-10, 100, 100), a.GetArticle());
+        GUI.Label(new Rect(screenPoint.x-offset, Screen.height - screenPoint.y-10, 100, 100), a.GetArticle());
     }
   }
 }

@@ -83,7 +83,7 @@ public class Articles : MonoBehaviour {
 		}
 		else if (arr[0] == "MODEL" || arr[0] == "MODEL GROUP")
 		{			
-			List<ElementPack> elements = new List<ElementPack>();
+			List<ElementPack> packs = new List<ElementPack>();
 			// The pack list ends at the first empty cell, so a MODEL row needs a trailing empty
 			// column or the loop runs past the array.
 			for (int i=2;arr[i]!=string.Empty;i++)
@@ -129,11 +129,11 @@ public class Articles : MonoBehaviour {
 				string[] strs = s.Split(new char[] { ' ' });
 				pack.count = float.Parse(strs[0], CultureInfo.InvariantCulture);
 				pack.name = strs[1];
-				elements.Add(pack);
+				packs.Add(pack);
 			}
 
 			Article art = new Article();
-			art.elPacks = elements;
+			art.elPacks = packs;
 			art.isSingle = arr[0]=="MODEL";
 
 			articles.Add(arr[1], art);
@@ -253,7 +253,7 @@ public class Articles : MonoBehaviour {
 			string artName = ModelsPool.inst.meshes[(int)mk].article;
 			if (artName == string.Empty)
 				continue;
-			int[] el = new int[4];
+			int[] sizeCounts = new int[4];
 			switch (mk)
 			{
 				case ModelKind.M1:
@@ -322,37 +322,34 @@ public class Articles : MonoBehaviour {
 					// These kinds use the counts gathered from scene modules; kinds absent there
 					// keep an all-zero array and add nothing.
 					if (allParts.ContainsKey(mk))
-						el = allParts[mk];
+						sizeCounts = allParts[mk];
 					break;
 
 				case ModelKind.SEC:
-					var mods = ModelsPool.inst.GetModels(mk);
-					foreach (var m in mods)
+					foreach (var m in ModelsPool.inst.GetModels(mk))
 					{
 						// Ghost sections are previews and are not counted.
 						if (!m.owners[0].GetComponent<StatelC>().IsGhost)
 						{
-							el[m.size]++;
+							sizeCounts[m.size]++;
 						}
 					}
 					break;
 
 				case ModelKind.SEB1:
-					var mods2 = ModelsPool.inst.GetModels(mk);
-					foreach (var m in mods2)
+					foreach (var m in ModelsPool.inst.GetModels(mk))
 					{
 						if (!m.owners[0].GetComponent<StatelB1>().IsGhost)
 						{
-							el[m.size]++;
+							sizeCounts[m.size]++;
 						}
 					}
 					break;
 
 				default:
-					var mods3 = ModelsPool.inst.GetModels(mk);
-					foreach (var m in mods3)
+					foreach (var m in ModelsPool.inst.GetModels(mk))
 					{
-						el[m.size]++;
+						sizeCounts[m.size]++;
 					}
 					break;
 
@@ -364,7 +361,7 @@ public class Articles : MonoBehaviour {
 			Article art = articles[artName];
 			for (int i = 0; i < 4; i++)
 			{
-				if (el[i] == 0)
+				if (sizeCounts[i] == 0)
 					continue;
 				foreach (var pack in art.elPacks)
 				{
@@ -398,7 +395,7 @@ public class Articles : MonoBehaviour {
 					}
 					// Counts may be fractional here, e.g. 3 modules times 0.5 gives 1.5; rounding
 					// up happens only when printing.
-					resel[elem.cat][nameWithSize] += el[i] * pack.count;
+					resel[elem.cat][nameWithSize] += sizeCounts[i] * pack.count;
 
 				}
 			}
@@ -458,15 +455,15 @@ public class Articles : MonoBehaviour {
 				price += pri * el.Value[key];
 				// Dashes replace the internal "*" in displayed names, e.g. "bolt*240" prints as
 				// "bolt-240".
-				string nam = key.Replace('*', '-');
+				string displayName = key.Replace('*', '-');
 				if (isEstimation)
 				{
 					fullWE += wei * el.Value[key];
 					fullPR += pri * el.Value[key];
-					resStr += string.Format("| {0,16} | {1,10:f1} | {2,10:f0} | {3,10:f1} | {4,10:f2} |\n", nam, pri, el.Value[key], pri * el.Value[key], wei * el.Value[key]);
+					resStr += string.Format("| {0,16} | {1,10:f1} | {2,10:f0} | {3,10:f1} | {4,10:f2} |\n", displayName, pri, el.Value[key], pri * el.Value[key], wei * el.Value[key]);
 				}
 				else
-					resStr += nam + " : " + el.Value[key].ToString("F0") + " pcs.\n";
+					resStr += displayName + " : " + el.Value[key].ToString("F0") + " pcs.\n";
 			}
 			if (isEstimation)
 				resStr += "\n   Total : " + fullPR.ToString("F1") + " €\n   Weight : " + fullWE.ToString("F2") + " kg.\n";

@@ -72,17 +72,17 @@ public class ButtonWithText : MonoBehaviour, IPointerEnterHandler, IPointerExitH
       col.a = customAlpha;
 
     // Text follows the image's alpha but not its tint: black on the draft look, white otherwise.
-    Color outlineCol = Global.inst.IsDraftMode ? Color.black : Color.white;
-    outlineCol.a = col.a;
+    Color textCol = Global.inst.IsDraftMode ? Color.black : Color.white;
+    textCol.a = col.a;
 
     // if theres a text element, update the color of the button text and outline
     if (text) {
       // Tweens made here are not tagged with this component, so DOTween.Kill(this) in the pointer
       // handlers does not stop them.
       if (animTime > 0)
-        DOTween.To(() => text.color, x => text.color = x, outlineCol, animTime).SetEase(Ease.OutCubic);
+        DOTween.To(() => text.color, x => text.color = x, textCol, animTime).SetEase(Ease.OutCubic);
       else
-        text.color = outlineCol;
+        text.color = textCol;
 
       if (text.GetComponent<Outline>()) {
         Color shadowCol = Global.inst.IsDraftMode ? new Color(1, 1, 1, 0.5f) : Color.black;
@@ -115,13 +115,13 @@ public class ButtonWithText : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 
       if (imageDesat) {
         // The desaturated overlay is fully shown only while the pointer is over the button.
-        float fos = 0;
+        float desatAlpha = 0;
         if (isOver)
-          fos = 1;
+          desatAlpha = 1;
         if (animTime > 0)
-          DOTween.To(() => imageDesat.color, x => imageDesat.color = x, new Color(1, 1, 1, fos), animTime).SetEase(Ease.OutCubic);
+          DOTween.To(() => imageDesat.color, x => imageDesat.color = x, new Color(1, 1, 1, desatAlpha), animTime).SetEase(Ease.OutCubic);
         else
-          imageDesat.color = new Color(1, 1, 1, fos);
+          imageDesat.color = new Color(1, 1, 1, desatAlpha);
       }
     }
   }
@@ -187,10 +187,10 @@ public class ButtonWithText : MonoBehaviour, IPointerEnterHandler, IPointerExitH
         endColor.a = customAlpha;
 
       if (text) {
-        Color outlineCol = Global.inst.IsDraftMode ? Color.black : Color.white;
-        outlineCol.a = endColor.a;
+        Color textCol = Global.inst.IsDraftMode ? Color.black : Color.white;
+        textCol.a = endColor.a;
 
-        DOTween.To(() => text.color, x => text.color = x, outlineCol, UI.inst.btnTimeOver)
+        DOTween.To(() => text.color, x => text.color = x, textCol, UI.inst.btnTimeOver)
          .SetEase(UI.inst.btnEaseEnter)
          .SetTarget(this);
       }
@@ -241,10 +241,10 @@ public class ButtonWithText : MonoBehaviour, IPointerEnterHandler, IPointerExitH
       }
 
       if (text) {
-        Color outlineCol = Global.inst.IsDraftMode ? Color.black : Color.white;
-        outlineCol.a = endColor.a;
+        Color textCol = Global.inst.IsDraftMode ? Color.black : Color.white;
+        textCol.a = endColor.a;
 
-        DOTween.To(() => text.color, x => text.color = x, outlineCol, UI.inst.btnTimeOver)
+        DOTween.To(() => text.color, x => text.color = x, textCol, UI.inst.btnTimeOver)
          .SetEase(UI.inst.btnEaseExit)
          .SetTarget(this);
       }

@@ -43,8 +43,8 @@ public class Model : MonoBehaviour, IArticleable
             // right mesh array.
             filters[i].mesh = ModelsPool.inst.GetMesh(kind, size, i);
             renderers[i] = go.AddComponent<MeshRenderer>();
-            // Materials are shared from the description here; per-body copies are made later by
-            // Body.SetMaterial.
+            // Materials are shared from the description here; per-renderer copies appear only when
+            // Body.SetMaterialColor reads render.materials.
             renderers[i].sharedMaterials = ModelsPool.inst.meshes[(int)kind].mats;
             renderers[i].reflectionProbeUsage = ModelsPool.inst.meshes[(int)kind].useReflProbes ? UnityEngine.Rendering.ReflectionProbeUsage.BlendProbes : UnityEngine.Rendering.ReflectionProbeUsage.Off;
         }

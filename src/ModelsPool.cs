@@ -27,7 +27,7 @@ public class MeshDesc
     /// <summary>
     /// maxLod is used as the highest LOD index; arrays of maxLod + 1 renderers are built from it.
     /// </summary>
-    public int maxLod;//Число ЛОДов (-1 в случае отсутствия ЛОДов)
+    public int maxLod;
     public LODPresets lodPreset;
 }
 /// <summary>
@@ -202,8 +202,7 @@ public class ModelsPool : MonoBehaviour
         models = new Dictionary<ModelKind, List<Model>>();
         foreach (ModelKind k in Enum.GetValues(typeof(ModelKind)))
         {
-            List<Model> l = new List<Model>();
-            models.Add(k, l);
+            models.Add(k, new List<Model>());
         }
         // Textile material copies are created once here, 200 at startup.
         textilePool = new MaterialPool(textile);
@@ -327,33 +326,33 @@ public class ModelsPool : MonoBehaviour
             return null;
         }
         MeshDesc m = meshes[(int)kind];
-        Mesh[] meshes2 = m.sizeMeshes;
+        Mesh[] lodMeshes = m.sizeMeshes;
         // LOD 1 uses the low meshes when there are only two levels, and medium meshes when there
         // are three.
         if (lod == 1)
         {
             if (m.maxLod == 1)
             {
-                meshes2 = meshes[(int)kind].sizeMeshesLow;
+                lodMeshes = meshes[(int)kind].sizeMeshesLow;
             }
             else
             {
-                meshes2 = meshes[(int)kind].sizeMeshesMed;
+                lodMeshes = meshes[(int)kind].sizeMeshesMed;
             }
         }
         else if (lod == 2)
         {
-            meshes2 = meshes[(int)kind].sizeMeshesLow;
+            lodMeshes = meshes[(int)kind].sizeMeshesLow;
         }
         // A single-entry mesh array serves every size; otherwise size indexes it directly and must
         // be in range.
-        if (meshes2.Length > 1)
+        if (lodMeshes.Length > 1)
         {
-            return meshes2[size];
+            return lodMeshes[size];
         }
         else
         {
-            return meshes2[0];
+            return lodMeshes[0];
         }
     }
     /// <summary>
@@ -413,8 +412,7 @@ public class ModelsPool : MonoBehaviour
         List<Model> models = GetModels(kind);
         foreach (Model m in models)
         {
-            float f = Vector3.Distance(m.transform.position, pos);
-            if (f < 0.01f)
+            if (Vector3.Distance(m.transform.position, pos) < 0.01f)
             {
                 return m;
             }

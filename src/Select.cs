@@ -155,8 +155,7 @@ public class Select : MonoBehaviour
 				over = CastSelection(Input.mousePosition); // getting around misplacing fingers in crowded scenario
 		}
 
-		float curTime = Time.time;
-		lastClickTime = curTime;
+		lastClickTime = Time.time;
 
 
 		if (overCon != null)
@@ -282,8 +281,7 @@ public class Select : MonoBehaviour
 
 	private Module CastSelection(Vector3 pos)
 	{
-		Vector3 mousePos = pos;
-		Ray ray = Camera.main.ScreenPointToRay(mousePos);
+		Ray ray = Camera.main.ScreenPointToRay(pos);
 
 		if (VRControl.inst.isVR)
         {
@@ -306,8 +304,7 @@ public class Select : MonoBehaviour
 
 	private Connector CastSelectionCon(Vector3 pos)
     {
-		Vector3 mousePos = pos;
-		Ray ray = Camera.main.ScreenPointToRay(mousePos);
+		Ray ray = Camera.main.ScreenPointToRay(pos);
 
 		if (VRControl.inst.isVR)
 		{
@@ -330,8 +327,7 @@ public class Select : MonoBehaviour
 
 	private Statel CastSelectionStatel(Vector3 pos)
 	{
-		Vector3 mousePos = pos;
-		Ray ray = Camera.main.ScreenPointToRay(mousePos);
+		Ray ray = Camera.main.ScreenPointToRay(pos);
 
 		if (VRControl.inst.isVR)
 		{

@@ -23,8 +23,7 @@ public class StatelB1 : Statel
         if (isPlace2)
             pos1 = new Vector3(0, 1, 0) * Global.inst.GetScale(size);
         pos1 = owners[0].transform.TransformPoint(pos1);
-        Model connector1 = ModelsPool.inst.FindModel(ModelKind.Connector, pos1);
-        var conn1 = (Connector)connector1;
+        var conn1 = (Connector)ModelsPool.inst.FindModel(ModelKind.Connector, pos1);
         conn1.ForceCap = true;
 
         // 0.7071 ≈ 1/√2, a unit diagonal; at scale 2 it gives (-1.414, 0, -1.414).
@@ -32,8 +31,7 @@ public class StatelB1 : Statel
         if (isPlace2)
             pos2 = new Vector3(0, -0.7071075f, -0.7071075f) * Global.inst.GetScale(size);
         pos2 = owners[0].transform.TransformPoint(pos2);
-        Model connector2 = ModelsPool.inst.FindModel(ModelKind.Connector, pos2);
-        var conn2 = (Connector)connector2;
+        var conn2 = (Connector)ModelsPool.inst.FindModel(ModelKind.Connector, pos2);
         conn2.ForceCap = true;
     }
 

@@ -33,20 +33,20 @@ public class StatelC : Statel
         }
 
         var seCs = ModelsPool.inst.GetModels(ModelKind.StatelC);
-        for (int i1 = 0; i1 < seCs.Count; i1++)
+        for (int statelIndex = 0; statelIndex < seCs.Count; statelIndex++)
         {
-            StatelC ors1 = (StatelC)seCs[i1];
-            if (ors1.IsGhost)
+            StatelC statel = (StatelC)seCs[statelIndex];
+            if (statel.IsGhost)
                 continue;
 
-            var size = ors1.owners[0].GetComponent<Connector>().size;
+            var size = statel.owners[0].GetComponent<Connector>().size;
 
             SeekResult[] seekResults = new SeekResult[4];
             for (int i = 0; i < 4; i++)
             {
                 // Directions are -up turned 0, 90, 180 and 270 degrees about right.
-                var dir = Quaternion.AngleAxis(i * 90, ors1.transform.right) * -ors1.transform.up;
-                seekResults[i] = Seek(ors1.transform.position, dir, ors1.transform.right, size);
+                var dir = Quaternion.AngleAxis(i * 90, statel.transform.right) * -statel.transform.up;
+                seekResults[i] = Seek(statel.transform.position, dir, statel.transform.right, size);
             }
 
             for (int i = 0; i < 4; i++)
@@ -56,23 +56,23 @@ public class StatelC : Statel
 
                 // Opposite index, e.g. 3 → 1; a piece is only placed when both opposite sides find
                 // an E3.
-                var iop = i + 2;
-                if (iop > 3)
-                    iop -= 4;
+                var opposite = i + 2;
+                if (opposite > 3)
+                    opposite -= 4;
 
-                if (seekResults[iop] == SeekResult.None)
+                if (seekResults[opposite] == SeekResult.None)
                     continue;
 
-                var dir = Quaternion.AngleAxis(i * 90, ors1.transform.right) * -ors1.transform.up;
+                var dir = Quaternion.AngleAxis(i * 90, statel.transform.right) * -statel.transform.up;
 				if (seekResults[i] == SeekResult.Near)
 				{
 					// Near: connector at half the diagonal, ≈0.707 × scale, capped with an SEB3.
-					var connPos = ors1.transform.position + dir * Mathf.Sqrt(2) * 0.5f * Global.inst.GetScale(size);
+					var connPos = statel.transform.position + dir * Mathf.Sqrt(2) * 0.5f * Global.inst.GetScale(size);
 					Model connector = ModelsPool.inst.FindModel(ModelKind.Connector, connPos);
 
-                    var rot = Quaternion.AngleAxis(180, ors1.transform.up) * ors1.transform.rotation;
-					rot = Quaternion.AngleAxis(i * 90, ors1.transform.right) * rot;
-					ModelsPool.inst.RequestModel(ModelKind.SEB3, size, ors1.transform.position, rot, ModelsPool.inst.gameObject);
+                    var rot = Quaternion.AngleAxis(180, statel.transform.up) * statel.transform.rotation;
+					rot = Quaternion.AngleAxis(i * 90, statel.transform.right) * rot;
+					ModelsPool.inst.RequestModel(ModelKind.SEB3, size, statel.transform.position, rot, ModelsPool.inst.gameObject);
 
 					var conn = (Connector)connector;
 					conn.ForceCap = true;
@@ -80,28 +80,26 @@ public class StatelC : Statel
 				else if (seekResults[i] == SeekResult.Far || seekResults[i] == SeekResult.FarStatel)
 				{
 					// Far: connector a full diagonal away, √2 × scale ≈ 1.414 at scale 1.
-					var statelPos = ors1.transform.position + dir * Mathf.Sqrt(2) * Global.inst.GetScale(size);
-					Model statel = ModelsPool.inst.FindModel(ModelKind.Connector, statelPos);
+					var statelPos = statel.transform.position + dir * Mathf.Sqrt(2) * Global.inst.GetScale(size);
+					Model connector = ModelsPool.inst.FindModel(ModelKind.Connector, statelPos);
 
-                    var rot = Quaternion.LookRotation(dir, ors1.transform.right);
-					ModelsPool.inst.RequestModel(ModelKind.SEB2B, size, ors1.transform.position, rot, ModelsPool.inst.gameObject);
+                    var rot = Quaternion.LookRotation(dir, statel.transform.right);
+					ModelsPool.inst.RequestModel(ModelKind.SEB2B, size, statel.transform.position, rot, ModelsPool.inst.gameObject);
 
-					var conn = (Connector)statel;
+					var conn = (Connector)connector;
 					conn.ForceCap = true;
 
                     if (seekResults[i] == SeekResult.FarStatel)
                     {
-                        var statelx = (StatelC)SeekStatel(statelPos, ors1.transform.right);
+                        var otherStatel = SeekStatel(statelPos, statel.transform.right);
                         // The SEB2A between two statels is made once, by whichever comes first in
                         // seCs.
-                        if (seCs.IndexOf(statelx) < i1)
+                        if (seCs.IndexOf(otherStatel) < statelIndex)
                             continue;
 
-                        var res = Seek(statelPos, dir, ors1.transform.right, size);
-                        if(res != SeekResult.None)
+                        if(Seek(statelPos, dir, statel.transform.right, size) != SeekResult.None)
                         {
-                            var rota = Quaternion.LookRotation(dir, ors1.transform.right);
-                            ModelsPool.inst.RequestModel(ModelKind.SEB2A, size, ors1.transform.position, rota, ModelsPool.inst.gameObject);
+                            ModelsPool.inst.RequestModel(ModelKind.SEB2A, size, statel.transform.position, rot, ModelsPool.inst.gameObject);
                         }
                     }
 				}
@@ -129,9 +127,9 @@ public class StatelC : Statel
             return SeekResult.None;
 
         var statelPos = pos + dir * Mathf.Sqrt(2) * Global.inst.GetScale(size);
-        var e32 = SeekE3(statelPos, -dir);
+        var backE3 = SeekE3(statelPos, -dir);
 
-        if (e32 == null)
+        if (backE3 == null)
             return SeekResult.Near;
 
         var statel = SeekStatel(statelPos, right);

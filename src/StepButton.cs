@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class StepButton : MonoBehaviour {
 
-  // the modified times for each step, used in animLayer
+  // this step's fade and hold seconds, set and read by Anim
   [HideInInspector]
   public float fade, hold;
 
@@ -19,7 +19,7 @@ public class StepButton : MonoBehaviour {
   // the color of the image in the timeline
   int color;
 
-  // whether or not this button is currently in the timeline
+  // whether this is the current step
   bool selected = true;
 
   void Awake() {
@@ -70,7 +70,7 @@ public class StepButton : MonoBehaviour {
     }
   }
 
-  // sets the last played step
+  // makes this the current step and stops playback
   public void Select() {
     Anim.inst.CurStep = id;
     Anim.inst.IsPlaying = false;

@@ -16,12 +16,12 @@ public class TouchControl : MonoBehaviour
 	public bool isZooming { get; private set; }
 	private bool isDragging;
 
-	private float zoomOrigPointDistance;
+	private float lastPointDistance;
 	private Vector3 dragPoint = Vector3.zero;
 	private Vector3 dragDelta = Vector3.zero;
 
 	public bool isPanning;
-	private Vector3 panOrigCenter;
+	private Vector3 lastPanCenter;
 
 	private void Awake()
 	{
@@ -40,16 +40,16 @@ public class TouchControl : MonoBehaviour
 			if (!isPanning)
 			{
 				isPanning = true;
-				panOrigCenter = (Input.touches[0].position + Input.touches[1].position + Input.touches[2].position) / 3;
+				lastPanCenter = (Input.touches[0].position + Input.touches[1].position + Input.touches[2].position) / 3;
 			}
 			else
 			{
-				Vector3 testPanCenter = (Input.touches[0].position + Input.touches[1].position + Input.touches[2].position) / 3;
-				Vector3 panDelta = (testPanCenter - panOrigCenter) * panKoeff;
+				Vector3 panCenter = (Input.touches[0].position + Input.touches[1].position + Input.touches[2].position) / 3;
+				Vector3 panDelta = (panCenter - lastPanCenter) * panKoeff;
 
 				CamControl.inst.OnDrag(panDelta, true);
 
-				panOrigCenter = (Input.touches[0].position + Input.touches[1].position + Input.touches[2].position) / 3;
+				lastPanCenter = (Input.touches[0].position + Input.touches[1].position + Input.touches[2].position) / 3;
 			}
 		}
 		else if (Input.touchCount == 2) // zooming
@@ -60,16 +60,16 @@ public class TouchControl : MonoBehaviour
 			if (!isZooming)
 			{
 				isZooming = true;
-				zoomOrigPointDistance = Vector3.Distance(Input.touches[0].position, Input.touches[1].position);
+				lastPointDistance = Vector3.Distance(Input.touches[0].position, Input.touches[1].position);
 			}
 			else
 			{
 				float curPointDist = Vector3.Distance(Input.touches[0].position, Input.touches[1].position);
-				float deltaPointDist = curPointDist - zoomOrigPointDistance;
+				float deltaPointDist = curPointDist - lastPointDistance;
 
 				CamControl.inst.OnZoom(deltaPointDist * zoomKoeff);
 
-				zoomOrigPointDistance = curPointDist;
+				lastPointDistance = curPointDist;
 			}
 		}
 		else if (Input.touchCount == 1) // selecting

@@ -177,8 +177,8 @@ public class VRControl : MonoBehaviour
 
         // Horizontal and vertical axes perpendicular to the line of sight to the model centre,
         // used to split the hand motion into orbit yaw and pitch.
-        Vector3 fromRightVec = Vector3.Cross(toCenter, transform.up);
-        Vector3 up2Vec = Vector3.Cross(toCenter, fromRightVec);
+        Vector3 horizontalAxis = Vector3.Cross(toCenter, transform.up);
+        Vector3 verticalAxis = Vector3.Cross(toCenter, horizontalAxis);
 
         if (dragMode == VRDragMode.none)
         {
@@ -206,14 +206,14 @@ public class VRControl : MonoBehaviour
 
             // Per-frame hand delta; the origin moves forward so dragging behaves like a velocity,
             // not an offset from where the grip began.
-            Vector3 vec = curHand.localPosition - dragOrigLocPos;
+            Vector3 handDelta = curHand.localPosition - dragOrigLocPos;
             dragOrigLocPos = curHand.localPosition;
 
 
-            Vector3 globVec = transform.TransformVector(vec);
+            Vector3 worldHandDelta = transform.TransformVector(handDelta);
 
-            dragSpeedX = Vector3.Dot(globVec, fromRightVec);
-            dragSpeedY = Vector3.Dot(globVec, up2Vec);
+            dragSpeedX = Vector3.Dot(worldHandDelta, horizontalAxis);
+            dragSpeedY = Vector3.Dot(worldHandDelta, verticalAxis);
 
             if (dragMode == VRDragMode.right && OVRInput.GetUp(OVRInput.Button.PrimaryHandTrigger, OVRInput.Controller.RTouch))
             {
@@ -268,12 +268,12 @@ public class VRControl : MonoBehaviour
             transform.RotateAround(Global.inst.bounds.center, Vector3.up, Global.inst.orbitSpeed * Time.deltaTime * t);
         }
 
-        float angleDelta = transform.eulerAngles.x;
+        float pitch = transform.eulerAngles.x;
 
         // Pitch is applied only if the result stays within 80 degrees of level, so the view never
         // flips over the top or bottom of the model.
-        if (Mathf.Abs(Mathf.DeltaAngle(0, angleDelta + dragSpeedY * dragRotateSpeed)) < 80.0f)
-            transform.RotateAround(Global.inst.bounds.center, fromRightVec, -dragSpeedY * dragRotateSpeed);
+        if (Mathf.Abs(Mathf.DeltaAngle(0, pitch + dragSpeedY * dragRotateSpeed)) < 80.0f)
+            transform.RotateAround(Global.inst.bounds.center, horizontalAxis, -dragSpeedY * dragRotateSpeed);
 
         // Clears any roll that the two RotateAround calls may have introduced.
         transform.eulerAngles = new Vector3(transform.eulerAngles.x, transform.eulerAngles.y, 0);
@@ -293,12 +293,11 @@ public class VRControl : MonoBehaviour
         dragSpeedZoom = 1.0f;
     }
 
-    public void PlayHaptics(bool isLeft)
+    public void PlayHaptics(bool isOffHand)
     {
         if (HapticHelper.instance == null) return;
-        // isLeft means the off hand; it is mirrored when left-handed so the pulse reaches the
-        // correct physical controller.
-        HapticHelper.instance.PlayGoodClip(isLeftHanded ? !isLeft : isLeft, false);
+        // Mirrored when left-handed so the pulse reaches the correct physical controller.
+        HapticHelper.instance.PlayGoodClip(isLeftHanded ? !isOffHand : isOffHand, false);
     }
 
     public void ToggleFlyMode()
@@ -455,7 +454,6 @@ public class VRControl : MonoBehaviour
 
     public Ray GetLaserRay()
     {
-        Ray ray = new Ray(laser.transform.position, laser.transform.forward);
-        return ray;
+        return new Ray(laser.transform.position, laser.transform.forward);
     }
 }

@@ -211,7 +211,7 @@ public class Body : MonoBehaviour
         // litKoeff 0 gives the original albedo times 1.5, 1 gives albedo tinted by color; e.g. 0.5
         // with white gives 1.25 times the original.
         Color albedoColor = Color.Lerp(origAlbedo * 1.5f, origAlbedo * color, litKoeff);
-        Color emColor = color * (1f);
+        Color emColor = color;
         if (texKind == TexKinds.lens)
         {
             emColor *= 0.9f;

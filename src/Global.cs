@@ -303,7 +303,7 @@ public class Global : MonoBehaviour
         strips = new List<Strip>();
         quads = new List<Quad>();
         modules = new List<Module>();
-        bounds = new Bounds(Vector3.zero, Vector3.one * 1f);
+        bounds = new Bounds(Vector3.zero, Vector3.one);
         style = new ModuleStyle(true);
         style.colors[0] = 1;
         style.texKind = TexKinds.on;

@@ -213,7 +213,6 @@ public class Model : MonoBehaviour, IArticleable
     {
         Vector3 p = transform.position;
         Vector3 toCam = Camera.main.transform.position - p;
-        toCam = Camera.main.transform.position - p;
         Vector3 dir = toCam.normalized;
         // Start point is moved 0.1 towards the camera so the cast starts outside the model's own
         // collider.

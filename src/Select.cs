@@ -56,9 +56,7 @@ public class Select : MonoBehaviour
 				over.IsOver = false;
 			over = null;
 
-			Statel statelOverNow = null;
-
-			statelOverNow = CastSelectionStatel(Input.mousePosition);
+			Statel statelOverNow = CastSelectionStatel(Input.mousePosition);
 			if (overStatel != null && statelOverNow != overStatel)
 				overStatel.IsOver = false;
 			overStatel = statelOverNow;
@@ -72,9 +70,7 @@ public class Select : MonoBehaviour
 			overStatel = null;
 			// connectors
 
-			Connector conNow = null;
-
-			conNow = CastSelectionCon(Input.mousePosition);
+			Connector conNow = CastSelectionCon(Input.mousePosition);
 
 			if (conNow != null && conNow.CanSwitch(selectedCon) == -1)
 				conNow = null;

@@ -1240,8 +1240,8 @@ public class Connector : Model
 			// Braces are placed only when an E1 model exists at both probe points; the probe
 			// offsets are in local space scaled by size, 0.5 along X and 0.3535535 (half of the
 			// unit diagonal, 0.5 times cos 45) along X and Z.
-			Vector3 dirD = transform.TransformPoint(new Vector3(0.5f, 0.0f, 0) * Global.inst.GetScale(size));
-			var findDModel = ModelsPool.inst.FindModel(ModelKind.E1, dirD);
+			Vector3 probeD = transform.TransformPoint(new Vector3(0.5f, 0.0f, 0) * Global.inst.GetScale(size));
+			var findDModel = ModelsPool.inst.FindModel(ModelKind.E1, probeD);
 			if (findDModel == null)
 			{
 				isStatelB1 = false;
@@ -1249,8 +1249,8 @@ public class Connector : Model
 			}
 			else
 			{
-				Vector3 dirB = transform.TransformPoint(new Vector3(-0.3535535f, -0.0f, -0.3535535f) * Global.inst.GetScale(size));
-				var findBModel = ModelsPool.inst.FindModel(ModelKind.E1, dirB);
+				Vector3 probeB = transform.TransformPoint(new Vector3(-0.3535535f, -0.0f, -0.3535535f) * Global.inst.GetScale(size));
+				var findBModel = ModelsPool.inst.FindModel(ModelKind.E1, probeB);
 				if (findBModel == null)
 				{
 					isStatelB1 = false;
@@ -1287,8 +1287,8 @@ public class Connector : Model
 		if (isB2)
 		{
 			bool good = true;
-			Vector3 dirU = transform.TransformPoint(new Vector3(0, 0.5f, 0) * Global.inst.GetScale(size));
-			var findUModel = ModelsPool.inst.FindModel(ModelKind.E1, dirU);
+			Vector3 probeU = transform.TransformPoint(new Vector3(0, 0.5f, 0) * Global.inst.GetScale(size));
+			var findUModel = ModelsPool.inst.FindModel(ModelKind.E1, probeU);
 			if (findUModel == null)
 			{
 				isStatelB2 = false;
@@ -1296,8 +1296,8 @@ public class Connector : Model
 			}
 			else
 			{
-				Vector3 dirR = transform.TransformPoint(new Vector3(0, -0.3535535f, -0.3535535f) * Global.inst.GetScale(size));
-				var findRModel = ModelsPool.inst.FindModel(ModelKind.E1, dirR);
+				Vector3 probeR = transform.TransformPoint(new Vector3(0, -0.3535535f, -0.3535535f) * Global.inst.GetScale(size));
+				var findRModel = ModelsPool.inst.FindModel(ModelKind.E1, probeR);
 				if (findRModel == null)
 				{
 					isStatelB2 = false;

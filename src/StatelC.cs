@@ -156,7 +156,7 @@ public class StatelC : Statel
         return null;
     }
 
-    static Model SeekStatel(Vector3 pos, Vector3 dir)
+    static Model SeekStatel(Vector3 pos, Vector3 right)
     {
         List<Model> allStatCs = ModelsPool.inst.GetModels(ModelKind.StatelC);
 
@@ -168,7 +168,7 @@ public class StatelC : Statel
             if (Vector3.Distance(m.transform.position, pos) > 0.01f)
                 continue;
 
-            if (Vector3.Dot(m.transform.right, dir) < 0.9f)
+            if (Vector3.Dot(m.transform.right, right) < 0.9f)
                 continue;
             return m;
         }

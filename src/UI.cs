@@ -111,7 +111,7 @@ public class UI : MonoBehaviour
 
   public bool vrUIActive = false;
   
-  private int updateArticleLastInd = 0;
+  private int nextArticleInd = 0;
 
   /// <summary>
   /// Only the desktop instance claims the static slot and owns the articleables list. The VR
@@ -672,14 +672,14 @@ public class UI : MonoBehaviour
     if(articleables.Count == 0) return;
 
     int counter = 0;
-    if(updateArticleLastInd > articleables.Count-1) updateArticleLastInd = 0;
-    int lastInd = updateArticleLastInd;
+    if(nextArticleInd > articleables.Count-1) nextArticleInd = 0;
+    int startInd = nextArticleInd;
 
     do {
-        articleables[updateArticleLastInd].UpdateArticleVisibility();
+        articleables[nextArticleInd].UpdateArticleVisibility();
         counter++;
-        updateArticleLastInd = (updateArticleLastInd + 1) % articleables.Count;
-    } while(counter < 10 && updateArticleLastInd != lastInd);
+        nextArticleInd = (nextArticleInd + 1) % articleables.Count;
+    } while(counter < 10 && nextArticleInd != startInd);
   }
 
   /// <summary>

@@ -22,14 +22,14 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length == 0) continue;
-            if (Do(w)) return 0;
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) continue;
+            if (Do(words)) return 0;
         }
         return 0;
     }
 
-    static float F(string s)
+    static float ParseFloat(string s)
     {
         return float.Parse(s, CultureInfo.InvariantCulture);
     }
@@ -37,15 +37,15 @@ public static class Program
     /// <summary>
     /// Applies one command and runs its frames; true when the program asked to quit.
     /// </summary>
-    static bool Do(string[] w)
+    static bool Do(string[] words)
     {
-        switch (w[0])
+        switch (words[0])
         {
             case "click":
-                GameObject target = GameObject.Find(w[1]);
+                GameObject target = GameObject.Find(words[1]);
                 if (target == null)
                 {
-                    Console.WriteLine("no active object named " + w[1]);
+                    Console.WriteLine("no active object named " + words[1]);
                     return false;
                 }
                 // The pointer moves onto the element first, as a user's does, so it leaves the 3D view.
@@ -58,41 +58,41 @@ public static class Program
                 EventSystem.SimulateClick(target);
                 return Run(0);
             case "key":
-                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
+                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
                 Input.SetKey(key, true);
                 if (Run(0)) return true;
                 Input.SetKey(key, false);
                 return Run(0);
             case "mouse":
-                Input.mousePosition = new Vector3(F(w[1]), F(w[2]), 0);
+                Input.mousePosition = new Vector3(ParseFloat(words[1]), ParseFloat(words[2]), 0);
                 return Run(0);
             case "down":
             case "up":
-                Input.SetMouseButton(w.Length > 1 ? int.Parse(w[1]) : 0, w[0] == "down");
+                Input.SetMouseButton(words.Length > 1 ? int.Parse(words[1]) : 0, words[0] == "down");
                 return Run(0);
             case "scroll":
-                Input.SetAxis("Mouse ScrollWheel", F(w[1]));
+                Input.SetAxis("Mouse ScrollWheel", ParseFloat(words[1]));
                 if (Run(0)) return true;
                 Input.SetAxis("Mouse ScrollWheel", 0);
                 return false;
             case "wait":
-                return Run(F(w[1]));
+                return Run(ParseFloat(words[1]));
             case "press":
             case "release":
                 // A controller button: press|release BUTTON CONTROLLER, e.g. press One RTouch.
-                OVRInput.SetButton((OVRInput.Button)Enum.Parse(typeof(OVRInput.Button), w[1]),
-                    (OVRInput.Controller)Enum.Parse(typeof(OVRInput.Controller), w[2]), w[0] == "press");
+                OVRInput.SetButton((OVRInput.Button)Enum.Parse(typeof(OVRInput.Button), words[1]),
+                    (OVRInput.Controller)Enum.Parse(typeof(OVRInput.Controller), words[2]), words[0] == "press");
                 return Run(0);
             case "hand":
                 // hand CONTROLLER X Y Z moves that controller.
-                OVRInput.SetControllerPose((OVRInput.Controller)Enum.Parse(typeof(OVRInput.Controller), w[1]),
-                    new Vector3(F(w[2]), F(w[3]), F(w[4])), Quaternion.identity);
+                OVRInput.SetControllerPose((OVRInput.Controller)Enum.Parse(typeof(OVRInput.Controller), words[1]),
+                    new Vector3(ParseFloat(words[2]), ParseFloat(words[3]), ParseFloat(words[4])), Quaternion.identity);
                 return Run(0);
             case "headset":
-                OVRManager.SetMounted(w[1] == "on");
+                OVRManager.SetMounted(words[1] == "on");
                 return Run(0);
         }
-        Console.WriteLine("unknown command " + w[0]);
+        Console.WriteLine("unknown command " + words[0]);
         return false;
     }
 

@@ -4,7 +4,7 @@ using Xunit;
 
 /// <summary>
 /// The sphere's handles, the free strip's handles, orbit mode and the
-/// camera, driven by mouse, wheel and touches as the example does.
+/// camera, driven by mouse, wheel and touches through the input stand-in.
 /// </summary>
 public class HandleTests : World
 {

@@ -360,8 +360,8 @@ namespace UnityEngine
         static Vector3 ClosestOnSegment(Vector3 p, Vector3 a, Vector3 b)
         {
             Vector3 ab = b - a;
-            float len = ab.sqrMagnitude;
-            return len < 1e-12f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len);
+            float lenSq = ab.sqrMagnitude;
+            return lenSq < 1e-12f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / lenSq);
         }
     }
 
